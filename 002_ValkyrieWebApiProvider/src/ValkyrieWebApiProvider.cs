@@ -118,7 +118,7 @@ namespace Valkyrie.WebApiProvider
                 try
                 {
                     response = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
-                    scanEnded = response.ReturnCode == ErrorCodesEnum.OK || response.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound;
+                    scanEnded = response.ReturnCode == ErrorCodesEnum.Success || response.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound;
                 }
                 catch (Exception e)
                 {
@@ -157,7 +157,7 @@ namespace Valkyrie.WebApiProvider
 
             // A non-OK return code is turned into an exception carrying the code's Description
             // text.
-            if (uploadResponse.ReturnCode != ErrorCodesEnum.OK)
+            if (uploadResponse.ReturnCode != ErrorCodesEnum.Success)
             {
                 throw new InvalidOperationException(uploadResponse.ReturnCode.GetEnumDescription());
             }
@@ -182,7 +182,7 @@ namespace Valkyrie.WebApiProvider
             var responseContent = MultipartPostHelper.Post(fileStream, SubmitToAutomaticAnalysisUri.AbsoluteUri, payload, originalFilePath, token);
             var uploadResponse = JsonConvert.DeserializeObject<SubmitToAutomaticResponse>(responseContent);
 
-            if (uploadResponse.ReturnCode != ErrorCodesEnum.OK)
+            if (uploadResponse.ReturnCode != ErrorCodesEnum.Success)
             {
                 throw new InvalidOperationException(uploadResponse.ReturnCode.GetEnumDescription());
             }
