@@ -2,6 +2,7 @@ namespace CALVIVAN.Application
 {
   using System.Windows;
   using APTAT.Common;
+  using APTAT.Common.CompositionHelper;
   using System;
   using System.Threading.Tasks;
   using System.Windows.Threading;

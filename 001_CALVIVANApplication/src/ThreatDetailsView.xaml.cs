@@ -1,6 +1,7 @@
 namespace CALVIVAN.Application
 {
   using APTAT.Common;
+  using APTAT.Common.CompositionHelper;
   using CALVIVAN.Application.Models;
   using System;
   using System.Windows;

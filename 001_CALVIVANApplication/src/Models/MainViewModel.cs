@@ -1,5 +1,6 @@
 using APTAT.Application.Services.EventArgs;
 using APTAT.Common;
+using APTAT.Common.CompositionHelper;
 using APTAT.Core;
 using APTAT.Core.CMC;
 using APTAT.Core.CMC.Request;
@@ -1493,10 +1494,10 @@ namespace CALVIVAN.Application.Models
                     // Active Directory credentials are passed only on the Active Directory wizard
                     // step. Every other source resolves with null credentials.
                     _targetsDiscoveryService.ResolveDirectoryItems(array,
-                                                                    CurrentStep == WizardStepEnum.ActiveDirectory
+                                                                    CurrentStep == WizardStepEnum.Domain
                                                                         ? viewModel.ActiveDirectoryLogin
                                                                         : null,
-                                                                    CurrentStep == WizardStepEnum.ActiveDirectory
+                                                                    CurrentStep == WizardStepEnum.Domain
                                                                         ? viewModel.ActiveDirectoryPassword
                                                                         : null, this);
                 }
@@ -2109,7 +2110,7 @@ namespace CALVIVAN.Application.Models
             RaisePropertyChanged(nameof(NotSubmitingEmail));
         }
 
-        public void SetReportKind(ReportKind kind)
+        public void SetReportKind(Services.ReportKind kind)
         {
             _storage.SetValue("ReportKind", kind);
         }

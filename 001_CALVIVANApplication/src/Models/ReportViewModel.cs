@@ -30,7 +30,7 @@ namespace CALVIVAN.Application.Models
             }
         }
 
-        public ReportKind ReportKind { get; private set; }
+        public APTAT.Core.CMC.ReportKind ReportKind { get; private set; }
 
         public string FileName { get; private set; }
 
@@ -47,7 +47,7 @@ namespace CALVIVAN.Application.Models
 
             // The kind is read from shared storage; a kind matching none of the branches leaves
             // Header empty and ReportKind at its previous value, yet the build still runs.
-            Services.ReportKind kind = _storage.GetValue<Services.ReportKind>("ReportKind");
+            Services.ReportKind kind = _storage.GetValue<Services.ReportKind>("ReportKind", false);
             if(kind == Services.ReportKind.DetailedPerProgram || kind == Services.ReportKind.DetailedPerProgramWithValkyrie)
             {
                 Header = "Per-Program Report";

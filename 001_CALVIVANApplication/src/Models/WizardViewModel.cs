@@ -116,7 +116,7 @@ namespace CALVIVAN.Application.Models
         /// Must be called before the view loads, because StepsCount and InvokeViewLoaded read
         /// _steps directly.
         /// </summary>
-        public void SetSteps(string[] steps)
+        public void SetSteps(params string[] steps)
         {
             _steps = steps;
         }

@@ -3,7 +3,7 @@ namespace CALVIVAN.Application.Services
 	/// <summary>
 	/// Zero and negative values are the failure results, and only Success is positive.
 	/// </summary>
-	public enum BuildReportResult
+	public enum BuildReportResultCode
 	{
 		Success = 1,
 		NoData = 0,

@@ -13,6 +13,18 @@ namespace APTAT.Application.Services.EventArgs
 	/// </summary>
 	public class GetModifiedResultsForOperationEventArgs : AsyncCompletedEventArgs
 	{
+		public GetModifiedResultsForOperationEventArgs(CALVIVAN.Application.Models.IScanResultItem[] computers, IFileVerdictContext[] files, bool operationCompleted)
+			: base(null, false, null)
+		{
+			Computers = computers; Files = files; OperationCompleted = operationCompleted;
+		}
+
+		public CALVIVAN.Application.Models.IScanResultItem[] Computers { get; }
+
+		public IFileVerdictContext[] Files { get; }
+
+		public bool OperationCompleted { get; }
+
 		public Guid OperationUid { get; set; }
 
 		public IScanOperationResult ScanOperationResult { get; set; }

@@ -1,0 +1,10 @@
+namespace CALVIVAN.Application.Views.Scan
+{
+    public partial class ScanResultsWithComputers
+    {
+        public ScanResultsWithComputers()
+        {
+            InitializeComponent();
+        }
+    }
+}
