@@ -35,8 +35,7 @@ namespace CALVIVAN.Application
             viewModel.ScanProcessCompleted += (s, a) => Dispatcher.BeginInvoke(new Action(() =>
                 new ScanResultWindow { Owner = this, GetVisual = () => reports }.Show()));
             viewModel.ViewLoadedCommand.Execute(null);
-            // With an argument the view model skips writing the EULA version to HKLM (needs admin).
-            viewModel.OnLoadedCommand.Execute(this);
+            viewModel.OnLoadedCommand.Execute(null);
         }
 
         /// <summary>

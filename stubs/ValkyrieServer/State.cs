@@ -17,7 +17,8 @@ namespace ValkyrieServer
 		public ValkyrieVerdict Verdict;
 		public DateTime First, Last;
 		public int Seen;
-		public float Probability => Verdict == ValkyrieVerdict.Malware ? 1 : 0;
+		/// <summary>Malware probability in percent, as the program shows it.</summary>
+		public float Probability => Verdict == ValkyrieVerdict.Malware ? 100 : 0;
 	}
 
 	public class Scan

@@ -6,12 +6,11 @@ using CALVIVAN.Application.Models.ModelBase;
 namespace CALVIVAN.Application.Models
 {
     /// <summary>
-    /// Credentials and scan mode for scanning the selected discovery results (the settings window).
+    /// Credentials for scanning the selected discovery results (the settings window).
     /// </summary>
     public class StartScanCredentialsViewModel : ViewModel
     {
         private bool _useCurrentCredentials;
-        private bool _isQuickScan = true;
 
         public string Login { get; set; }
 
@@ -25,19 +24,6 @@ namespace CALVIVAN.Application.Models
                 _useCurrentCredentials = value;
                 RaisePropertyChanged(nameof(UseCurrentCredentials));
                 Error = null;
-            }
-        }
-
-        /// <summary>
-        /// Quick when true, full otherwise.
-        /// </summary>
-        public bool IsQuickScan
-        {
-            get => _isQuickScan;
-            set
-            {
-                _isQuickScan = value;
-                RaisePropertyChanged(nameof(IsQuickScan));
             }
         }
 

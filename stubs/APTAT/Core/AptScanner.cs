@@ -148,7 +148,9 @@ namespace APTAT.Core
 				case ScanKind.Full:
 					return DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed && d.IsReady).Select(d => d.RootDirectory.FullName);
 				case ScanKind.Custom:
-					return _options.Folders.Where(f => !string.IsNullOrEmpty(f)).Concat(_options.ScanCriticalAreas ? quick : new string[0]);
+					// A drive comes as "C:", which alone would mean the current folder of that drive.
+					return _options.Folders.Where(f => !string.IsNullOrEmpty(f)).Select(f => f.EndsWith(":") ? f + Path.DirectorySeparatorChar : f)
+						.Concat(_options.ScanCriticalAreas ? quick : new string[0]);
 				default:
 					return quick;
 			}

@@ -68,7 +68,7 @@ namespace APTAT.Core.Reports
 			var row = new List<object> { name, file.Sha1, file.Size, file.Product, file.Version, VerdictText(file.Cloud) };
 			if (cloud)
 				row.Add(verdicts.TryGetValue(file.Sha1, out var v)
-					? v.Verdict + (v.MalwareProbability.HasValue ? $" ({v.MalwareProbability:P0})" : "")
+					? v.Verdict + (v.MalwareProbability.HasValue ? $" ({v.MalwareProbability / 100:P0})" : "")
 					: "Not analysed");
 			return row.ToArray();
 		}
