@@ -43,14 +43,12 @@ namespace CALVIVAN.Application
         /// </summary>
         private void OnNodeSelected(object sender, RoutedEventArgs e)
         {
-            var node = (TreeViewItem)e.OriginalSource;
-            ViewModel.ExpandCommand.Execute(new ExpandCommandContext { DirectoryItem = node.DataContext, TreeItem = node, Completed = c => node.IsExpanded = true });
+            WizardTree.Expand(ViewModel.ExpandCommand, e);
         }
 
         private void OnItemClick(object sender, RoutedEventArgs e)
         {
-            var box = (CheckBox)sender;
-            (box.IsChecked == true ? ViewModel.CheckItemCommand : ViewModel.UncheckItemCommand).Execute(box.DataContext);
+            WizardTree.Check(ViewModel.CheckItemCommand, ViewModel.UncheckItemCommand, sender);
         }
     }
 }

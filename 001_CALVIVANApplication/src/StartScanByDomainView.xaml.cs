@@ -31,15 +31,13 @@ namespace CALVIVAN.Application
         /// </summary>
         private void OnNodeSelected(object sender, RoutedEventArgs e)
         {
-            var node = (TreeViewItem)e.OriginalSource;
-            if (node.DataContext is DirectoryItem item && item.Type != DirectoryItemType.Computer)
-                ViewModel.ExpandCommand.Execute(new ExpandCommandContext { DirectoryItem = item, TreeItem = node, Completed = c => node.IsExpanded = true });
+            if (((FrameworkElement)e.OriginalSource).DataContext is DirectoryItem item && item.Type != DirectoryItemType.Computer)
+                WizardTree.Expand(ViewModel.ExpandCommand, e);
         }
 
         private void OnItemClick(object sender, RoutedEventArgs e)
         {
-            var box = (CheckBox)sender;
-            (box.IsChecked == true ? ViewModel.CheckItemCommand : ViewModel.UncheckItemCommand).Execute(box.DataContext);
+            WizardTree.Check(ViewModel.CheckItemCommand, ViewModel.UncheckItemCommand, sender);
         }
     }
 }

@@ -35,8 +35,8 @@ namespace CALVIVAN.Application.Models
         public override WizardStepEnum Step => WizardStepEnum.NetworkAddresses;
 
         /// <summary>
-        /// Addresses separated by commas, semicolons, spaces or new lines, e.g. "10.0.0.1, 10.0.0.0/24,
-        /// 10.0.1.1-10.0.1.20, host.example".
+        /// Addresses separated by commas, semicolons, spaces or new lines, e.g. "192.0.2.1, 192.0.2.0/24,
+        /// 192.0.2.10-192.0.2.20, host.example".
         /// </summary>
         public string AddressesText
         {

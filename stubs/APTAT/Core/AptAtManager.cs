@@ -303,14 +303,14 @@ namespace APTAT.Core
 		}
 
 		/// <summary>The files still without a verdict, by SHA-1, that this analysis has not handled yet.</summary>
-		private static IGrouping<string, (ComputerScanResult Computer, ScannedFile File)>[] Pending(AggregatedScanResults op, HashSet<string> done)
+		private static IGrouping<string, (ComputerScanResult Computer, StoredFile File)>[] Pending(AggregatedScanResults op, HashSet<string> done)
 		{
 			return op.AllFiles().Where(x => (x.File.Cloud == CloudVerdict.NeedCheck || x.File.IsUnknown()) && !done.Contains(x.File.Sha1))
 				.GroupBy(x => x.File.Sha1, StringComparer.OrdinalIgnoreCase).ToArray();
 		}
 
 		/// <summary>GetBasicInfo; when the service wants the file: upload, then poll until analysed. Then the paths.</summary>
-		private void AnalyzeFile(AggregatedScanResults op, string apiKey, IGrouping<string, (ComputerScanResult Computer, ScannedFile File)> files, CancellationToken token)
+		private void AnalyzeFile(AggregatedScanResults op, string apiKey, IGrouping<string, (ComputerScanResult Computer, StoredFile File)> files, CancellationToken token)
 		{
 			var sha1 = files.Key;
 			var path = files.First().File.Path;

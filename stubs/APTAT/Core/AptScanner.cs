@@ -124,7 +124,7 @@ namespace APTAT.Core
 					if (op.FileVerdicts.TryGetValue(module.Sha1, out var known))
 					{
 						module.Cloud = known.Cloud;
-						module.Valkyrie = op.Verdicts.TryGetValue(module.Sha1, out var result) ? result.Verdict : null;
+						module.ValkyrieVerdict = op.Verdicts.TryGetValue(module.Sha1, out var result) ? result.Verdict : null;
 					}
 					computer.Add(module, 99.0 * (i + 1) / paths.Count, op.Elapsed);
 				}
@@ -156,7 +156,7 @@ namespace APTAT.Core
 			}
 		}
 
-		private static ScannedFile Inspect(string path)
+		private static StoredFile Inspect(string path)
 		{
 			try
 			{
@@ -173,7 +173,7 @@ namespace APTAT.Core
 				{
 					// No version information on this file or platform.
 				}
-				return new ScannedFile
+				return new StoredFile
 				{
 					Path = info.FullName, Size = info.Length, Created = info.CreationTime, Modified = info.LastWriteTime,
 					Accessed = info.LastAccessTime, Attributes = info.Attributes.ToString(), Sha1 = sha1,
@@ -188,7 +188,7 @@ namespace APTAT.Core
 		}
 
 		/// <summary>The file's verdict from the web service while a cloud analysis runs; NeedCheck otherwise.</summary>
-		private CloudVerdict LookUp(AggregatedScanResults op, ScannedFile module)
+		private CloudVerdict LookUp(AggregatedScanResults op, StoredFile module)
 		{
 			var apiKey = op.ApiKey;
 			if (apiKey == null)

@@ -101,7 +101,7 @@ namespace APTAT.Core
 
 		public bool IsOperationInProgress(Guid operationUid) => operationUid == OperationUid && InProgress;
 
-		internal IEnumerable<(ComputerScanResult Computer, ScannedFile File)> AllFiles()
+		internal IEnumerable<(ComputerScanResult Computer, StoredFile File)> AllFiles()
 		{
 			return Computers.SelectMany(c => c.Snapshot().Select(f => (c, f)));
 		}
@@ -140,7 +140,7 @@ namespace APTAT.Core
 					TotalFilesCount = c.TotalFilesCount, SafeFilesCount = c.SafeFilesCount, MalwareFilesCount = c.MalwareFilesCount,
 					UnknownFilesCount = c.UnknownFilesCount, NoVerdictFilesCount = c.NoVerdictFilesCount,
 					FailedToAnalyzeFilesCount = c.FailedToAnalyzeFilesCount, InAnalysisFilesCount = c.InAnalysisFilesCount,
-					BadFiles = c.BadFiles.Cast<ScannedFile>().Select(f =>
+					BadFiles = c.BadFiles.Cast<StoredFile>().Select(f =>
 					{
 						verdicts.TryGetValue(f.Sha1, out var v);
 						return new StoredFile
@@ -162,7 +162,7 @@ namespace APTAT.Core
 	/// </summary>
 	public class ComputerScanResult
 	{
-		private readonly List<ScannedFile> _files = new List<ScannedFile>();
+		private readonly List<StoredFile> _files = new List<StoredFile>();
 
 		internal ComputerScanResult(Guid targetUid, string name, string ipAddress, bool isLocal, bool isOnline)
 		{
@@ -188,21 +188,19 @@ namespace APTAT.Core
 		public int MalwareFilesCount => Count(f => f.Cloud == CloudVerdict.Black_Zone_Malware);
 		public int UnknownFilesCount => Count(f => f.Cloud == CloudVerdict.Clean_Zone_Unknown || f.Cloud == CloudVerdict.NeedCheck);
 		public int NoVerdictFilesCount => Count(f => f.Cloud == CloudVerdict.NoVerdict_Zone_Unknown);
-		public int FailedToAnalyzeFilesCount => Count(f => f.Valkyrie == ValkyrieVerdict.Failed);
-		internal int InAnalysisFilesCount => Count(f => f.Valkyrie == ValkyrieVerdict.InProgress);
+		public int FailedToAnalyzeFilesCount => Count(f => f.ValkyrieVerdict == ValkyrieVerdict.Failed);
+		internal int InAnalysisFilesCount => Count(f => f.ValkyrieVerdict == ValkyrieVerdict.InProgress);
 
 		/// <summary>Every file whose verdict is not Clean.</summary>
 		public IEnumerable<IModule> BadFiles => Snapshot().Where(f => f.Cloud != CloudVerdict.Clean).ToArray();
 
-		internal bool IsFinished => ScanStage >= AptScanStage.OperationCompleted;
-
-		internal ScannedFile[] Snapshot()
+		internal StoredFile[] Snapshot()
 		{
 			lock (_files)
 				return _files.ToArray();
 		}
 
-		internal void Add(ScannedFile file, double percentage, TimeSpan modified)
+		internal void Add(StoredFile file, double percentage, TimeSpan modified)
 		{
 			lock (_files)
 			{
@@ -232,7 +230,7 @@ namespace APTAT.Core
 				foreach (var file in files)
 				{
 					file.Cloud = cloud;
-					file.Valkyrie = valkyrie;
+					file.ValkyrieVerdict = valkyrie;
 				}
 				if (files.Length > 0)
 					Modified = modified;
@@ -240,7 +238,7 @@ namespace APTAT.Core
 			}
 		}
 
-		private int Count(Func<ScannedFile, bool> predicate)
+		private int Count(Func<StoredFile, bool> predicate)
 		{
 			lock (_files)
 				return _files.Count(predicate);

@@ -103,7 +103,10 @@ namespace APTAT.Core
 		public List<StoredFile> BadFiles { get; set; } = new List<StoredFile>();
 	}
 
-	public class StoredFile
+	/// <summary>
+	/// A file the scan found, as the engine keeps it and stores it.
+	/// </summary>
+	public class StoredFile : IModule
 	{
 		public string Path { get; set; }
 		public string Sha1 { get; set; }
@@ -123,5 +126,7 @@ namespace APTAT.Core
 		public string SkipReason { get; set; }
 		public string OperationStatus { get; set; }
 		public bool IsWhiteListed { get; set; }
+
+		public bool IsUnknown() => Cloud == CloudVerdict.Clean_Zone_Unknown || Cloud == CloudVerdict.NoVerdict_Zone_Unknown;
 	}
 }

@@ -60,26 +60,6 @@ namespace APTAT.Core.Descent.Apt
 		bool IsUnknown();
 	}
 
-	internal class ScannedFile : IModule
-	{
-		public string Path { get; set; }
-		public long Size { get; set; }
-		public DateTime Created { get; set; }
-		public DateTime Modified { get; set; }
-		public DateTime Accessed { get; set; }
-		public string Product { get; set; }
-		public string Version { get; set; }
-		public string Copyright { get; set; }
-		public string Description { get; set; }
-		public string Signer { get; set; }
-		public string Attributes { get; set; }
-		public string Sha1 { get; set; }
-		public CloudVerdict Cloud { get; set; }
-		public ValkyrieVerdict? Valkyrie { get; set; }
-
-		public bool IsUnknown() => Cloud == CloudVerdict.Clean_Zone_Unknown || Cloud == CloudVerdict.NoVerdict_Zone_Unknown;
-	}
-
 	public class ScanOptions
 	{
 		public ScanOptions(string tcpPort, string udpPort, ScanKind scanKind, string login, string password, bool flag)

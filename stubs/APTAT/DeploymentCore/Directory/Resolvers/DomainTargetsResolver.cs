@@ -16,20 +16,12 @@ namespace APTAT.DeploymentCore.Directory.Resolvers
         void BeginResolve(object state);
     }
 
-    public class TargetsResolverEventArgs : EventArgs
+    public class TargetsResolverEventArgs : TargetsDiscovererEventArgs
     {
         public TargetsResolverEventArgs(DeploymentTarget[] targets, object state, Exception error)
+            : base(targets, state, error)
         {
-            Targets = targets;
-            State = state;
-            Error = error;
         }
-
-        public DeploymentTarget[] Targets { get; }
-
-        public object State { get; }
-
-        public Exception Error { get; }
     }
 
     internal class DomainTargetsResolver : IDomainTargetsResolver
