@@ -74,7 +74,7 @@ namespace APTAT.Core
 			}
 			var op = _current ?? new AggregatedScanResults(new ComputerScanResult[0]);
 			op.AnalysisRunning = true;
-			_analysis = Task.Run(() => Analyze(op, camUserName, camPassword, applicationName));
+			_analysis = Task.Run(() => Analyze(op, camLicenseId, camUserName, camPassword, applicationName));
 		}
 
 		public IEnumerable<FlcResult> GetModifiedFileVerdicts(DateTime? lastFlcUtcTime)
@@ -242,22 +242,32 @@ namespace APTAT.Core
 				throw new Exception(Describe(code, message));
 		}
 
-		private void Analyze(AggregatedScanResults op, string camUserName, string camPassword, string applicationName)
+		private void Analyze(AggregatedScanResults op, string camLicenseId, string camUserName, string camPassword, string applicationName)
 		{
 			var token = op.Cancellation.Token;
 			Exception error = null;
 			var done = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 			try
 			{
+				// The analysis needs CAM credentials or a licence id; without either it ends before any call to the service.
+				var productVersion = Assembly.GetEntryAssembly()?.GetName().Version?.ToString();
 				RegisterWithResponse registration;
 				if (!string.IsNullOrEmpty(camUserName) && !string.IsNullOrEmpty(camPassword))
 					registration = Call(p => p.RegisterWithCamCredentials(new RegisterWithCamCredentials
 					{
-						ProductName = applicationName, ProductVersion = Assembly.GetEntryAssembly()?.GetName().Version?.ToString(),
-						UserName = camUserName, Password = camPassword
+						ProductName = applicationName, ProductVersion = productVersion, UserName = camUserName, Password = camPassword
 					}));
+				else if (!string.IsNullOrEmpty(camLicenseId))
+				{
+					var machine = Call(p => p.RegisterWithMachineId(new RegisterWithMachineIdRequest { MachineId = _machineKeyProvider.GetMachineKey() }));
+					Check((ErrorCodesEnum)machine.ReturnCode, machine.ResultMessage ?? machine.ResultDescription);
+					registration = Call(p => p.RegisterWithCamLicense(new RegisterWithCamLicenseRequest
+					{
+						ProductName = applicationName, ProductVersion = productVersion, LicenseId = camLicenseId, ApiKey = machine.Key
+					}));
+				}
 				else
-					registration = Call(p => p.RegisterWithMachineId(new RegisterWithMachineIdRequest { MachineId = _machineKeyProvider.GetMachineKey() }));
+					throw new Exception(Describe(ErrorCodesEnum.CamLicenseRequired, null));
 				Check((ErrorCodesEnum)registration.ReturnCode, registration.ResultMessage ?? registration.ResultDescription);
 				var apiKey = !string.IsNullOrEmpty(registration.Key) ? registration.Key : throw new Exception("The analysis web service gave no API key.");
 

@@ -27,8 +27,14 @@ namespace Security.Tests.ProgramTests
 			_server = server;
 		}
 
-		[Fact]
-		public async Task LocalScanFindsEicarAsMalwareReportsItAndLinksTheCloudScan()
+		/// <summary>
+		/// The analysis gets what AptService.StartValkyrieAnalysis hands over: no CAM credentials, and the free licence
+		/// (refused, so null) or a licence id typed in the sign-in dialog (refused by the service).
+		/// </summary>
+		[Theory]
+		[InlineData(null, "CAM LICENSE REQUIRED")]
+		[InlineData("typed-licence-id", "The licence server refused the licence")]
+		public async Task LocalScanListsTheFilesAndTheCloudAnalysisEndsForWantOfALicence(string typedLicenseId, string expectedError)
 		{
 			var root = Directory.CreateTempSubdirectory("scan").FullName;
 			try
@@ -36,8 +42,9 @@ namespace Security.Tests.ProgramTests
 				var folder = Directory.CreateDirectory(Path.Combine(root, "files")).FullName;
 				var eicar = Path.Combine(folder, "eicar.com");
 				File.WriteAllText(eicar, string.Concat(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$", "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*"));
-				File.WriteAllText(Path.Combine(folder, "clean.exe"), "clean " + Guid.NewGuid());
-				var sha1 = Convert.ToHexString(SHA1.HashData(File.ReadAllBytes(eicar)));
+				var clean = Path.Combine(folder, "clean.exe");
+				File.WriteAllText(clean, "clean " + Guid.NewGuid());
+				string Sha1(string path) => Convert.ToHexStringLower(SHA1.HashData(File.ReadAllBytes(path)));
 
 				var provider = new ValkyrieWebApiProvider();
 				provider.SetBaseUri(_server.BaseUri);
@@ -55,34 +62,24 @@ namespace Security.Tests.ProgramTests
 				scanner.ScanStarted += (s, e) =>
 				{
 					operationUid = e.OperationUid;
-					manager.StartValkyrieAnalysis(null, null, null, null, null, null, "Security");
+					var licenseId = typedLicenseId ?? new CamLicenseProvider(new MachineKeyProvider(), false).TryGetFreeLicense(null);
+					manager.StartValkyrieAnalysis(null, null, licenseId, null, null, null, "Security");
 				};
-				scanner.BeginScan(null, null, null, null);
+				scanner.BeginScan(null, null, typedLicenseId, null);
 				var end = await analysed.Task.WaitAsync(TimeSpan.FromSeconds(30));
-				Assert.Null(end.Error);
-				Assert.False(end.Cancelled);
+				Assert.Equal(expectedError, end.Error?.Message);
+				while (manager.AggregatedScanResults.IsOperationInProgress(operationUid))
+					await Task.Delay(50);
 
 				var result = service.GetModifiedResultsForOperation(operationUid, null, null, null);
 				Assert.True(result.OperationCompleted);
 				var computer = Assert.Single(result.Computers);
-				Assert.Equal((target.Uid, ScanStage.OperationCompleted), (computer.TargetUid, computer.ScanStage));
-				Assert.Equal((2, 1, 1), (computer.TotalFilesCount, computer.MalwareFilesCount, computer.CleanFilesCount));
-				var bad = Assert.Single(computer.BadFiles);
-				Assert.Equal((eicar, CloudVerdict.Black_Zone_Malware), (bad.Name, bad.Cloud));
-				var verdicts = result.Files.Where(f => sha1.Equals(f.Sha1, StringComparison.OrdinalIgnoreCase)).ToArray();
-				Assert.Contains(verdicts, f => f.FlsVerdict == CloudVerdict.Black_Zone_Malware);
-				Assert.Contains(verdicts, f => f.ValkyrieAnalysisResult?.Verdict == ValkyrieVerdict.Malware);
-
-				// The next poll, from the newest dates seen, brings nothing.
-				var next = service.GetModifiedResultsForOperation(operationUid, computer.Modified,
-					result.Files.Max(f => f.FlsVerdictModifiedDate), result.Files.Max(f => f.ValkyrieModifiedDate));
-				Assert.Empty(next.Computers);
-				Assert.Empty(next.Files);
-
-				var link = service.GetValkyrieDetailsLink();
-				Assert.StartsWith(new Uri(_server.BaseUri, "scan_details?").ToString(), link);
-				using (var http = new HttpClient())
-					Assert.Contains(eicar, await http.GetStringAsync(link));
+				Assert.Equal((target.Uid, ScanStage.OperationCompleted, 2), (computer.TargetUid, computer.ScanStage, computer.TotalFilesCount));
+				Assert.Equal(new[] { (clean, Sha1(clean), new FileInfo(clean).Length), (eicar, Sha1(eicar), new FileInfo(eicar).Length) },
+					computer.BadFiles.Select(f => (f.Name, f.Sha1, f.Size)).OrderBy(f => f.Name));
+				Assert.All(computer.BadFiles, f => Assert.Equal(CloudVerdict.NeedCheck, f.Cloud));
+				Assert.DoesNotContain(result.Files, f => f.ValkyrieAnalysisResult != null);
+				Assert.Null(service.GetValkyrieDetailsLink());
 
 				foreach (var kind in Enum.GetValues<ReportKind>())
 				{
@@ -91,8 +88,8 @@ namespace Security.Tests.ProgramTests
 					var html = Encoding.UTF8.GetString(report.DocumentBytes);
 					var name = kind.ToString();
 					Assert.Contains(name.StartsWith("Executive") ? "Executive summary" : name.Contains("PerDevice") ? "per device" : "per program", html);
-					Assert.Equal(name.EndsWith("WithValkyrie"), html.Contains("Cloud analysis details"));
 					Assert.Equal(!name.StartsWith("Executive"), html.Contains(eicar));
+					Assert.DoesNotContain("Cloud analysis details", html);
 				}
 				await Assert.ThrowsAsync<ArgumentException>(() => service.BuildReportAsync((ReportKind)99));
 			}
