@@ -62,13 +62,14 @@ namespace CALVIVAN.Application
                 return;
 
             // A running scan is stopped first (closing again afterwards exits); otherwise the
-            // service finishes its work and the window closes.
+            // service finishes its work and the window closes. The close is queued: WPF refuses
+            // Close() while this Closing handler runs.
             e.Cancel = true;
-            ViewModel.OnAppClose(() =>
+            ViewModel.OnAppClose(() => Dispatcher.BeginInvoke(new Action(() =>
             {
                 _closing = true;
                 Close();
-            });
+            })));
         }
 
         [MessageReceiver]
@@ -84,6 +85,13 @@ namespace CALVIVAN.Application
                 view.CancelClick += (s, e) => HideOverlay();
                 view.FinishClick += (s, e) =>
                 {
+                    // Wrong ports keep the wizard open; good ones go to the engine before the scan.
+                    if (!ViewModel.ValidatePorts(out var error))
+                    {
+                        MessageBox.Show(this, error, Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        return;
+                    }
+                    ViewModel.OnPortChanged(int.Parse(ViewModel.UdpPort), int.Parse(ViewModel.TcpPort));
                     HideOverlay();
                     message.Action(e.IsQuickScan);
                 };
@@ -118,7 +126,12 @@ namespace CALVIVAN.Application
             ViewModel.ShowRegisterToValkyrieWindow();
         }
 
-        private void OnReportClick(object sender, RoutedEventArgs e)
+        private void OnLogOutClick(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LogOut();
+        }
+
+                private void OnReportClick(object sender, RoutedEventArgs e)
         {
             ViewModel.SetReportKind((Services.ReportKind)((FrameworkElement)sender).Tag);
             new ReportWindow { Owner = this, DataContext = CompositionHelper.Instance.Resolve<ReportViewModel>() }.ShowDialog();

@@ -62,6 +62,7 @@ namespace CALVIVAN.Application.Models
         private bool _isAutoDiscoveryCompleted;
         private bool _cancelInProgress;
         private bool _hasEmail;
+        private const string DefaultLogInTxt = "My Account";
         private bool _previousScansAvailable;
         private bool _valkyrieDetailsLinkAvailable;
         private bool? _isScanInProgress = false;
@@ -796,7 +797,7 @@ namespace CALVIVAN.Application.Models
             _scanOperationsManager = scanOperationsManager;
             _scanTimer = scanTimer;
             _statisticsService = statisticsService;
-            LogInTxt = "My Account";
+            LogInTxt = DefaultLogInTxt;
             Border1Brush = new SolidColorBrush();
             Border2Brush = new SolidColorBrush();
             CamCredentialsModel = CompositionHelper.Instance.Resolve<CamCredentialsWindow>();
@@ -852,6 +853,17 @@ namespace CALVIVAN.Application.Models
             LogInTxt = Email;
             LogedIn = true;
             CloseCamLicenceWindow();
+        }
+
+        /// <summary>
+        /// Drops the stored credentials as the guest choice does, so the sign-in dialog opens again.
+        /// </summary>
+        public void LogOut()
+        {
+            SecurityCamCredentials.Reset();
+            LogInTxt = DefaultLogInTxt;
+            LogedIn = false;
+            AsGuest = false;
         }
 
         public void ShowRegisterToValkyrieWindow(bool isScanCompleted = false)
@@ -2091,12 +2103,12 @@ namespace CALVIVAN.Application.Models
                 if (_hasEmail)
                     AppMessages.CMCStatisticsMessages<IEmailActionRequest>.Send(request =>
                     {
-                        request.EmailAction = EmailAction.Added;
+                        request.EmailAction = EmailAction.Changed;
                     });
                 else
                     AppMessages.CMCStatisticsMessages<IEmailActionRequest>.Send(request =>
                     {
-                        request.EmailAction = EmailAction.Changed;
+                        request.EmailAction = EmailAction.Added;
                     });
                 this.Set(() => HideSubmitEmail, true);
                 _hasEmail = true;

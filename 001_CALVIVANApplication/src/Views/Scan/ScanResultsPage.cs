@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Navigation;
 using CALVIVAN.Application.Models;
 
 namespace CALVIVAN.Application.Views.Scan
@@ -32,9 +31,15 @@ namespace CALVIVAN.Application.Views.Scan
             ((MainWindow)System.Windows.Application.Current.MainWindow).ShowThreatDetails();
         }
 
-        protected void OnLinkNavigate(object sender, RequestNavigateEventArgs e)
+        /// <summary>
+        /// Opens the link the view model gives at the moment of the click: a live scan gets its link
+        /// after the page has loaded, and the view model announces no change of it.
+        /// </summary>
+        protected void OnLinkNavigate(object sender, RoutedEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+            var link = ((MainViewModel)DataContext).ValkyrieDetailsLink;
+            if (!string.IsNullOrEmpty(link))
+                Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
             e.Handled = true;
         }
     }
