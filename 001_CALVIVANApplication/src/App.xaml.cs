@@ -32,13 +32,11 @@ namespace CALVIVAN.Application
             var composition = CompositionHelper.Instance;
             var provider = new ValkyrieWebApiProvider();
             provider.SetBaseUri(new Uri(Settings.Default.ValkyrieUrl));
-            composition.RegisterInstance<IValkyrieWebApiProvider>(provider);
             composition.RegisterInstance<IAptAtManager>(new AptAtManager(provider, dataFolder));
             composition.RegisterInstance(new ScanStore(dataFolder));
             composition.RegisterInstance<ITargetsManager>(new TargetsManager(Settings.Default.DirectoryDataFile));
             composition.RegisterInstance<INetworkObserver>(new NetworkObserver());
             var machineKeyProvider = new MachineKeyProvider();
-            composition.RegisterInstance<IMachineKeyProvider>(machineKeyProvider);
             composition.RegisterInstance<ICamLicenseProvider>(new CamLicenseProviderCALVIVAN(machineKeyProvider));
             composition.RegisterInstance<IProxySettingsViewModel>(new ProxySettingsViewModel());
             composition.RegisterInstance<IStorageService>(new StorageService());

@@ -64,13 +64,14 @@ namespace Telerik.Windows.Controls
 
     /// <summary>
     /// A tree whose rows are laid out in the <see cref="Columns"/> under a header row; two levels
-    /// (rows and their children). FilterDescriptors filter the top-level rows through the default
-    /// collection view of ItemsSource.
+    /// (rows and their children). FilterDescriptors filter the top-level rows through a collection
+    /// view of ItemsSource that is this control's own, so no other control sees its filters.
     /// </summary>
     public class RadTreeListView : TreeView
     {
         private readonly GridViewColumnCollection _columns = new GridViewColumnCollection();
         private bool _refreshQueued;
+        private ListCollectionView _view;
 
         public RadTreeListView()
         {
@@ -114,7 +115,14 @@ namespace Telerik.Windows.Controls
         protected override void OnItemsSourceChanged(System.Collections.IEnumerable oldValue, System.Collections.IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
-            RefreshFilter();
+            // A bound collection is shown through a view of its own; the binding stays in place.
+            if (newValue is System.Collections.IList list && newValue != _view)
+            {
+                _view = new ListCollectionView(list);
+                SetCurrentValue(ItemsSourceProperty, _view);
+            }
+            else
+                RefreshFilter();
         }
 
         private FrameworkElementFactory Row()
@@ -128,15 +136,9 @@ namespace Telerik.Windows.Controls
         private void RefreshFilter()
         {
             _refreshQueued = false;
-            if (ItemsSource == null) return;
-            var view = CollectionViewSource.GetDefaultView(ItemsSource);
+            if (_view == null || ItemsSource != _view) return;
             var descriptors = FilterDescriptors.ToArray();
-            if (descriptors.Length == 0)
-                view.Filter = null;
-            else if (view.Filter == null)
-                view.Filter = item => FilterDescriptors.All(d => d.SatisfiesFilter(item));
-            else
-                view.Refresh();
+            _view.Filter = descriptors.Length == 0 ? (Predicate<object>)null : item => descriptors.All(d => d.SatisfiesFilter(item));
         }
     }
 }

@@ -95,7 +95,7 @@ namespace ValkyrieServer
 						SHA1 = f["sha1"], Presence = sample != null, Upload = sample == null, SubmitToken = token, Verdict = sample?.Verdict ?? default,
 						MalwareProbability = sample?.Probability ?? 0, FirstAnalysisDate = sample?.First, LastAnalysisDate = sample?.Last,
 						NumberOfSeenBefore = sample?.Seen ?? 0, BasicFileInfo = sample?.Info, VerdictSource = sample == null ? null : "stand-in",
-						file_path = f["file_path"], file_name = Path.GetFileName(f["file_path"] ?? ""), ResultMessage = "Success"
+						file_path = f["file_path"], file_name = (f["file_path"] ?? "").Split('\\', '/').Last(), ResultMessage = "Success"
 					};
 				case "fvs_submit_auto":
 					var submitToken = f["submit_token"];

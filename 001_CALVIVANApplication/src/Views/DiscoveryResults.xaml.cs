@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using CALVIVAN.Application.Models;
 
 namespace CALVIVAN.Application.Views
@@ -29,7 +28,7 @@ namespace CALVIVAN.Application.Views
 
             foreach (var target in viewModel.DiscoveryResults)
                 target.IsSelected = value.Value;
-            CollectionViewSource.GetDefaultView(viewModel.DiscoveryResults).Refresh();
+            targets.Items.Refresh();
         }
     }
 }

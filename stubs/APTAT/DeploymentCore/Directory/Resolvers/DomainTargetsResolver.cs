@@ -58,6 +58,7 @@ namespace APTAT.DeploymentCore.Directory.Resolvers
         {
             DirectoryData data = DirectoryData.Load(_file) ?? new DirectoryData();
             var result = new List<DeploymentTarget>();
+            var observer = new NetworkObserver();
             foreach (DeploymentTarget target in _targets)
             {
                 var domain = target as DomainTarget;
@@ -73,7 +74,8 @@ namespace APTAT.DeploymentCore.Directory.Resolvers
                     result.AddRange(WorkgroupDiscoverer.Computers(data, workgroup.SmbName));
                 else
                 {
-                    if (string.Equals(target.Name, Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+                    // This computer under any of its names or addresses ("localhost" from the local-scan wizard).
+                    if (target.IsLocalComputer || observer.IsLoopbackAddress(target.Name) || observer.IsLoopbackAddress(target.IPAddress))
                     {
                         DeploymentTarget local = NetworkObserver.LocalTarget(target.Name);
                         target.IPAddress = local.IPAddress;
