@@ -257,7 +257,7 @@ namespace Valkyrie.WebApiProvider
             }
         }
         /// <summary>
-        /// Same retry loop as the overload above, but failed attempts leave no trace line.
+        /// Same retry loop as the overload above; each failed attempt is traced.
         /// </summary>
         private T CallValkyrie<T>(Uri apiUri, object request)
         {
@@ -285,7 +285,7 @@ namespace Valkyrie.WebApiProvider
                     }
                     catch (WebException e)
                     {
-                        //Silently ignore, reconnect failed for any reason
+                        Trace.WriteLine($"{DateTime.UtcNow:MM/dd/yy H:mm:ss.ffff} :Error {apiUri} {Environment.NewLine}{e}");
                         retries++;
                     }
                 }

@@ -51,7 +51,9 @@ namespace Valkyrie.WebApiProvider.Helpers
             // share one boundary value.
             var boundary = "----WebKitFormBoundary" + DateTime.Now.Ticks.ToString("x");
             var header = BuildHeaders(payload, fileName, boundary);
-            var webrequest = CreateWebRequest(url, boundary, cancellationToken);
+            var webrequest = CreateWebRequest(url, boundary, cancellationToken, out var registration);
+            // The abort hookup is released when this upload ends, whatever the outcome.
+            using var abortRegistration = registration;
             string responseMessage;
 
             // Build up the post message header
@@ -63,7 +65,7 @@ namespace Valkyrie.WebApiProvider.Helpers
 
             webrequest.ContentLength = length;
 
-            var requestStream = webrequest.GetRequestStream();
+            using var requestStream = webrequest.GetRequestStream();
 
 
             // Write out our post header
@@ -138,7 +140,7 @@ namespace Valkyrie.WebApiProvider.Helpers
             sb.Append(System.Web.HttpUtility.UrlEncode(fileName.Trim()));
             sb.Append("\"");
             sb.Append(Environment.NewLine);
-            sb.Append("Content-Type: application / octet - stream");
+            sb.Append("Content-Type: application/octet-stream");
             sb.Append(Environment.NewLine);
             sb.Append(Environment.NewLine);
         }
@@ -148,7 +150,7 @@ namespace Valkyrie.WebApiProvider.Helpers
         /// Aborting through the token makes the pending request or response call throw a
         /// WebException.
         /// </summary>
-        private static HttpWebRequest CreateWebRequest(string url, string boundary, CancellationToken cancellationToken)
+        private static HttpWebRequest CreateWebRequest(string url, string boundary, CancellationToken cancellationToken, out CancellationTokenRegistration registration)
         {
 
             var webrequest = (HttpWebRequest)WebRequest.Create(url);
@@ -158,7 +160,7 @@ namespace Valkyrie.WebApiProvider.Helpers
                 webrequest.Proxy = ProxySettings.Proxy;
             }
 
-            cancellationToken.Register(() =>
+            registration = cancellationToken.Register(() =>
             {
                 webrequest.Abort();
             });
