@@ -29,6 +29,7 @@ namespace CALVIVAN.Application
         {
             this.InitializeComponent();
             this.Loaded += Window_Loaded;
+            this.Closed += (s, e) => OnClose = true;
         }
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
@@ -36,8 +37,8 @@ namespace CALVIVAN.Application
             //Close it in 10 seconds
             await Task.Delay(10000);
 
-            // OnClose is set by the X button, buttonClicked by the report button; either means the
-            // window has already closed and the timer does nothing.
+            // OnClose is set once the window closes, by the X button or otherwise, buttonClicked by
+            // the report button; either means the timer does nothing.
             if (!OnClose)
             {
                 if (!buttonClicked)

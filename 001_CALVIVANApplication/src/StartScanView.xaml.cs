@@ -103,6 +103,7 @@ namespace CALVIVAN.Application
     {
       // Finish, Quick Scan and Next all ask for the step after the current one. Only Next sets
       // IsNext, and the Completed callback does nothing here.
+      this._isQuickScan = false;
       this._currentViewModel.ChangeStepCommand.Execute(new ChangeStepCommandContext { Step = this._currentViewModel.CurrentStepIndex + 1, Completed = ctx => { } }); ;
     }
 
@@ -113,6 +114,7 @@ namespace CALVIVAN.Application
     /// <param name="e">The instance containing the event data.</param>
     private void OnNextClick(object sender, RoutedEventArgs e)
     {
+      this._isQuickScan = false;
       this._currentViewModel.ChangeStepCommand.Execute(new ChangeStepCommandContext { Step = this._currentViewModel.CurrentStepIndex + 1, IsNext = true, Completed = ctx => { } }); ;
     }
 
@@ -305,7 +307,7 @@ namespace CALVIVAN.Application
     /// <param name="e">The instance containing the event data.</param>
     private void OnQuickScanClick(object sender, RoutedEventArgs e)
     {
-      // This flag is set only here and is never cleared in this view. It is passed on in the
+      // This flag is set only here and cleared by Finish and Next. It is passed on in the
       // FinishClick arguments once the wizard completes.
       this._isQuickScan = true;
 

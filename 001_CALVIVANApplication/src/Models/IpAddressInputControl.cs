@@ -67,9 +67,9 @@ namespace CALVIVAN.Application.Models
                  int maskLength;
                 IPAddress ip, mask;
                 o.SplitMask(out ip, out mask, out maskLength);
-                // Only prefixes of /11 or longer pass; for example, a /10 holds 2^22 addresses and
-                // is refused.
-                return maskLength > MaxTargetsNetworkBits;
+                // At most MaxTargetsNetworkBits host bits pass, as many addresses as a range may
+                // hold: a /22 holds 1024 addresses and passes, a /21 is refused.
+                return 32 - maskLength <= MaxTargetsNetworkBits;
             }
             if (o.IsRange)
             {
@@ -318,10 +318,9 @@ namespace CALVIVAN.Application.Models
             var length = split[1];
             if (byte.TryParse(length, out byte lengthAsByte))
             {
-                // A prefix of 0 gives len 32, and a uint shift of 32 is masked to 0, so the mask
-                // becomes all ones rather than zero.
+                // Shifted as a ulong, so a prefix of 0 (len 32) gives an all-zero mask.
                 var len = 32 - lengthAsByte;
-                var maskbits = uint.MaxValue >> len << len;
+                var maskbits = (ulong)uint.MaxValue >> len << len;
                 mask = GetIPFromUInt32((uint)maskbits);
                 maskLength = lengthAsByte;
             }

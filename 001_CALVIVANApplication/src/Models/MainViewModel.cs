@@ -1530,8 +1530,8 @@ namespace CALVIVAN.Application.Models
         {
             if (e.Error != null)
             {
-                // An error only sets _isFailed here. The next polling pass uses it to fail
-                // unfinished computers.
+                // An error only sets _isFailed here, until the next scan starts. The next polling
+                // pass uses it to fail unfinished computers.
                 _isFailed = true;
                 ErrorOccurred?.Invoke(this, new DomainEventArgs(null, e.Error));
             }
@@ -1694,6 +1694,8 @@ namespace CALVIVAN.Application.Models
         {
             _operationGuid = e.OperationUid;
             _lastModifiesComputerDate = null;
+            // An error of an earlier scan does not fail this one.
+            _isFailed = false;
             // Counters restart from zero for each operation before polling begins.
             _scanCounterManager.Clear();
             _scanTimer.Start();

@@ -80,13 +80,9 @@ namespace CALVIVAN.Application.Models
 
             if (e.Exception != null)
             {
-                // Only out-of-memory failures are shown to the user; any other exception just
-                // clears the busy flag and returns.
-                if (e.Exception is OutOfMemoryException)
-                {
-                    Error = e.Exception.Message;
-                    HasErrors = true;
-                }
+                // Every failure is shown to the user.
+                Error = e.Exception.Message;
+                HasErrors = true;
                 return;
             }
 

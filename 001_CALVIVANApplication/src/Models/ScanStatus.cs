@@ -46,8 +46,8 @@ namespace CALVIVAN.Application.Models
 		}
 
 	    /// <summary>
-	    /// Result does not depend on obj.
+	    /// Orders by the status value.
 	    /// </summary>
-	    public int CompareTo(object obj) { return GetHashCode(); }
+	    public int CompareTo(object obj) { return _value.CompareTo(((ScanStatus) obj)._value); }
     }
 }

@@ -273,18 +273,18 @@ namespace CALVIVAN.Application.Models
 
         protected override void UpdateState()
         {
-            // This branch and the next set the same flags, so the first step alone always shows
-            // only Finish.
-            if (CurrentStepIndex == 0 && CurrentStepIndex == _steps.Length - 1)
+            // The first shown step alone offers only Finish; with folder selection after it, it
+            // also offers Next (Custom Scan).
+            if (CurrentStepIndex == _entryIndex && CurrentStepIndex == _steps.Length - 1)
             {
                 IsBackEnabled = false;
                 IsNextEnabled = false;
                 IsFinishEnabled = true;
             }
-            else if (CurrentStepIndex == 0)
+            else if (CurrentStepIndex == _entryIndex)
             {
                 IsBackEnabled = false;
-                IsNextEnabled = false;
+                IsNextEnabled = true;
                 IsFinishEnabled = true;
             }
             else if (CurrentStepIndex == _steps.Length - 1)

@@ -113,6 +113,7 @@ namespace CALVIVAN.Application.Models
                                                       new OperationContext
                                                               {
                                                                   UserState = this, 
+                                                                  Arg = commandContext,
                                                                   Success = () => commandContext.RaiseCompleted()
                                                               });
             else
@@ -357,6 +358,8 @@ namespace CALVIVAN.Application.Models
                 // queries again.
                 Error = "No Workgroups found";
                 _workgroupCredentialsChanged = true;
+                // A failed expand still completes, so its node does not keep waiting.
+                (context.Arg as ExpandCommandContext)?.RaiseCompleted();
             }
         }
 

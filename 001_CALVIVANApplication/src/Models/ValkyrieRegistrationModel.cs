@@ -130,12 +130,11 @@ namespace CALVIVAN.Application.Models
         /// </summary>
         private void _loginWorker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            System.Threading.Tasks.Task<LoginResults> loginResultTask = (System.Threading.Tasks.Task<LoginResults>)e.Result;
-
             try
             {
-                // Reading Result rethrows any failure of the login task, which the outer catch
-                // turns into NoConnection.
+                // Reading e.Result rethrows a failure of the worker, and reading Result any failure
+                // of the login task; the outer catch turns both into NoConnection.
+                System.Threading.Tasks.Task<LoginResults> loginResultTask = (System.Threading.Tasks.Task<LoginResults>)e.Result;
                 ParentViewModel.LoginResult = loginResultTask.Result;
 
                 if (ParentViewModel.LoginResult == LoginResults.TwoFactorAuthValidate)
@@ -310,16 +309,16 @@ namespace CALVIVAN.Application.Models
                 return _licenseId;
             }
 
-            // Setting a licence key clears the username and password, and the account controls are
-            // shown only while the key is empty.
+            // Setting a licence key clears the username and password (clearing the key keeps them),
+            // and the account controls are shown only while the key is empty.
             set
             {
-                if (UserName != string.Empty)
+                if (!string.IsNullOrEmpty(value) && UserName != string.Empty)
                 {
                     UserName = string.Empty;
                 }
 
-                if (PasswordBuffer != string.Empty)
+                if (!string.IsNullOrEmpty(value) && PasswordBuffer != string.Empty)
                 {
                     PasswordBuffer = string.Empty;
                 }
@@ -365,8 +364,8 @@ namespace CALVIVAN.Application.Models
             {
                 return _passwordBuffer;
             }
-            // The bound text is shown masked; typed non-asterisk characters are appended to
-            // Password, which is then cut to the buffer length so deletions shorten it.
+            // The bound text is shown masked; the asterisks left keep as many characters of
+            // Password, and typed non-asterisk characters are appended to them.
             set
             {
                 _passwordBuffer = value;
@@ -376,7 +375,8 @@ namespace CALVIVAN.Application.Models
                 else
                 {
                     // For example, if Password is "ab" and the box holds "**c", Password becomes
-                    // "abc" and the box shows "***".
+                    // "abc" and the box shows "***"; "c" typed over the selected "**" gives "c".
+                    Password = Password?.Substring(0, Math.Min(Password.Length, _passwordBuffer.Length - _passwordBuffer.Replace("*", "").Length));
                     for (int i = 0; i < _passwordBuffer.Length; i++)
                         if (_passwordBuffer[i] != '*')
                         {

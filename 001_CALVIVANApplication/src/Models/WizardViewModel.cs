@@ -17,7 +17,7 @@ namespace CALVIVAN.Application.Models
         private bool _isFinishEnabled;
         private bool _isCancelEnabled;
         private int _currentStepIndex;
-        private int _entryIndex;
+        protected int _entryIndex;
         private string _currentStep;
 
         private bool _useCurrentCredentials;
@@ -272,14 +272,15 @@ namespace CALVIVAN.Application.Models
         }
         protected virtual void UpdateState()
         {
-            // A wizard with exactly one step offers only Finish.
-            if (CurrentStepIndex == 0 && CurrentStepIndex == _steps.Length - 1)
+            // A wizard with exactly one step offers only Finish. The first shown step (after any
+            // leading null steps) offers no Back.
+            if (CurrentStepIndex == _entryIndex && CurrentStepIndex == _steps.Length - 1)
             {
                 IsBackEnabled = false;
                 IsNextEnabled = false;
                 IsFinishEnabled = true;
             }
-            else if (CurrentStepIndex == 0)
+            else if (CurrentStepIndex == _entryIndex)
             {
                 IsBackEnabled = false;
                 IsNextEnabled = true;

@@ -147,6 +147,8 @@ namespace CALVIVAN.Application.Services
             {
                 if (!_isValkyrieStarted)
                 {
+                    // No analysis will signal, so waiters are released here.
+                    _valkyrieEvent.Set();
                     Action act = () => { FatScanCompleted?.Invoke(this, new ErrorEventArgs()); };
 
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(act);
@@ -467,6 +469,7 @@ namespace CALVIVAN.Application.Services
                 _manager.ValkyrieAnalyzeCompleted -= OnValkyrieAnalyzeCompleted;
                 _manager.Dispose();
                 _manager = null;
+                _valkyrieEvent.Dispose();
 			}
         }
     }

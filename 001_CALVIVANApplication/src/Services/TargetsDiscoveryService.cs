@@ -106,13 +106,16 @@ namespace CALVIVAN.Application.Services
 
         public void StartTargetsAutoDiscovery()
         {
-            // Disposes the previous token source before replacing it, so a second start does not
-            // leak it; the old scan only ends once it has been cancelled through Stop.
+            // Cancels and disposes the previous token source before replacing it, so a second start
+            // ends the old scan and does not leak it.
+            _autoDiscoveryCancellation?.Cancel();
             _autoDiscoveryCancellation?.Dispose();
             _autoDiscoveryCancellation = new CancellationTokenSource();
-            // The subnet scan runs off the calling thread; found targets come back through
-            // DeploymentTargetResolving, which the constructor forwards to the UI thread.
-            Task.Factory.StartNew(() => _networkHelper.AutoResolveByNetworkSubnet(_autoDiscoveryCancellation.Token));
+            // The subnet scan runs off the calling thread with this start's token; found targets
+            // come back through DeploymentTargetResolving, which the constructor forwards to the UI
+            // thread.
+            var token = _autoDiscoveryCancellation.Token;
+            Task.Factory.StartNew(() => _networkHelper.AutoResolveByNetworkSubnet(token));
         }
 
         public string GetCurrentWorkgroupName()
@@ -122,9 +125,9 @@ namespace CALVIVAN.Application.Services
 
         public void StopTargetsAutoDiscovery()
         {
-            // Throws NullReferenceException if Stop is called before any Start, because the token
-            // source is only created in Start.
-            if (_autoDiscoveryCancellation.Token.CanBeCanceled)
+            // Does nothing if Stop is called before any Start, because the token source is only
+            // created in Start.
+            if (_autoDiscoveryCancellation?.Token.CanBeCanceled == true)
             {
                 _autoDiscoveryCancellation.Cancel();
             }

@@ -112,6 +112,9 @@ namespace Security.Tests.ProgramTests
 			scanned.TrySetFailedStatus();
 			scanned.TrySetCancelledStatus(false);
 			Assert.Equal((ScanStatusEnum.Completed, 100.0), (scanned.ScanStatusAsEnum, scanned.TotalProgressPercentage));
+			// Statuses sort by their value.
+			Assert.Equal((0, -1, 1), (running.ScanStatus.CompareTo(running.ScanStatus), Math.Sign(scanned.ScanStatus.CompareTo(running.ScanStatus)),
+				Math.Sign(running.ScanStatus.CompareTo(scanned.ScanStatus))));
 		}
 
 		[Fact]

@@ -38,7 +38,7 @@ namespace Security.Tests.ProgramTests
 		[Fact]
 		public void EachSignInFieldIsRequiredUnlessTheOtherMethodIsFilledIn()
 		{
-			var model = new ValkyrieRegistrationModel { LicenseId = "" };
+			var model = new ValkyrieRegistrationModel();
 			Assert.False(model.ValidateModel());
 			Assert.Equal("User Name is required.", model.ErrorMessage);
 			Assert.Equal(("Password is required.", "Given license id is invalid.", null), (model["Password"], model["LicenseId"], model["Other"]));
@@ -50,7 +50,11 @@ namespace Security.Tests.ProgramTests
 			model.PasswordBuffer = "**x";
 			Assert.Equal(("pwx", "***"), (model.Password, model.PasswordBuffer));
 			model.PasswordBuffer = "**";
-			Assert.Equal("pw", model.Password);
+			Assert.Equal(("pw", "user"), (model.Password, model.UserName));
+			// A character typed over the selected mask replaces the password.
+			model.PasswordBuffer = "z";
+			Assert.Equal(("z", "*"), (model.Password, model.PasswordBuffer));
+			model.PasswordBuffer = "pw";
 			Assert.True(model.ValidateModel());
 			Assert.Null(model.ErrorMessage);
 

@@ -107,6 +107,15 @@ namespace Security.Tests.ProgramTests
 			Assert.False(report.IsGenerated);
 			Assert.NotNull(report.Exception);
 			Assert.Null(service.GetValkyrieDetailsLink());
+
+			// The report view shows why there is no report.
+			var storage = new StorageService();
+			storage.SetValue("ReportKind", ReportKind.Executive);
+			var view = new ReportViewModel(service, storage);
+			view.ViewLoadedCommand.Execute(null);
+			for (var i = 0; view.Error == null && i < 200; i++)
+				await Task.Delay(25);
+			Assert.Equal(("There is no scan to report on.", false), (view.Error, view.IsBusy));
 		}
 	}
 }

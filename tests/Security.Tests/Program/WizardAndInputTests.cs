@@ -31,7 +31,8 @@ namespace Security.Tests.ProgramTests
 			var cancelled = false;
 			wizard.Cancelled += (s, e) => cancelled = true;
 			wizard.ViewLoadedCommand.Execute(null);
-			Assert.Equal((1, StartScanLocalViewModel.SelectPort, "Custom Scan"), (wizard.CurrentStepIndex, wizard.CurrentStep, wizard.NextName));
+			Assert.Equal((1, StartScanLocalViewModel.SelectPort, "Custom Scan", true, true, false),
+				(wizard.CurrentStepIndex, wizard.CurrentStep, wizard.NextName, wizard.IsNextEnabled, wizard.IsFinishEnabled, wizard.IsBackEnabled));
 			await Until(() => wizard.Items != null);
 			Assert.NotNull(wizard.Items);
 
@@ -92,8 +93,9 @@ namespace Security.Tests.ProgramTests
 		[Theory]
 		[InlineData("192.168.001.010", true, true, typeof(SingleIPAddressWrapper), "192.168.1.10")]
 		[InlineData("10.0.0.0 / 24", true, true, typeof(SubnetAddressWrapper), "10.0.0.0/255.255.255.0")]
-		[InlineData("10.0.0.0/255.255.0.0", true, true, typeof(SubnetAddressWrapper), "10.0.0.0/255.255.0.0")]
+		[InlineData("10.0.0.0/255.255.252.0", true, true, typeof(SubnetAddressWrapper), "10.0.0.0/255.255.252.0")]
 		[InlineData("10.0.0.0/10", true, false, typeof(SubnetAddressWrapper), "10.0.0.0/255.192.0.0")]
+		[InlineData("10.0.0.0/21", true, false, typeof(SubnetAddressWrapper), "10.0.0.0/255.255.248.0")]
 		[InlineData("10.0.0.1-10.0.3.255", true, true, typeof(IPRangeAddressWrapper), "10.0.0.1-10.0.3.255")]
 		[InlineData("10.0.0.1-10.0.4.1", true, false, typeof(IPRangeAddressWrapper), "10.0.0.1-10.0.4.1")]
 		[InlineData("server-1.corp.example", true, true, typeof(DnsNameAddressWrapper), "server-1.corp.example")]
