@@ -47,7 +47,7 @@ namespace Valkyrie.WebApiProvider
         Uri RegisterWithCamCredentialsUri => new Uri(_valkyrieBaseUri, "fvs_register_with_cam_credentials");
         Uri CheckAnalysisResultUri => new Uri(_valkyrieBaseUri, "fvs_check_analysis_result");
         Uri FatSubmitFilePaths => new Uri(_valkyrieBaseUri, "fat_submit_file_paths");
-        Uri FatEmailSubstcription => new Uri(_valkyrieBaseUri, "fat_email_subscription");
+        Uri FatEmailSubscription => new Uri(_valkyrieBaseUri, "fat_email_subscription");
         /// <summary>
         /// Case-insensitive check for STAGING anywhere in the base URI, host or path alike.
         /// </summary>
@@ -55,32 +55,27 @@ namespace Valkyrie.WebApiProvider
 
         public IBasicInfoResponse GetBasicInfo(InfoRequest request)
         {
-            var emptyResponse = CallValkyrie<BasicInfoResponse>(BasicInfoUri, request);
-            return emptyResponse;
+            return CallValkyrie<BasicInfoResponse>(BasicInfoUri, request);
         }
 
         public RegisterWithResponse RegisterWithMachineId(RegisterWithMachineIdRequest request)
         {
-            var response = CallValkyrie<RegisterWithResponse>(RegisterWithMachineIdUri, request);
-            return response;
+            return CallValkyrie<RegisterWithResponse>(RegisterWithMachineIdUri, request);
         }
 
         public RegisterWithResponse RegisterWithCamLicense(RegisterWithCamLicenseRequest request)
         {
-            var response = CallValkyrie<RegisterWithResponse>(RegisterWithCamLicenseUri, request);
-            return response;
+            return CallValkyrie<RegisterWithResponse>(RegisterWithCamLicenseUri, request);
         }
 
         public RegisterWithResponse RegisterWithCamCredentials(RegisterWithCamCredentials request)
         {
-            var response = CallValkyrie<RegisterWithResponse>(RegisterWithCamCredentialsUri, request);
-            return response;
+            return CallValkyrie<RegisterWithResponse>(RegisterWithCamCredentialsUri, request);
         }
 
         public StartAndFinalizeScanResponse StartScan(StartScanRequest request)
         {
-            var response = CallValkyrie<StartAndFinalizeScanResponse>(StartScanUri, request);
-            return response;
+            return CallValkyrie<StartAndFinalizeScanResponse>(StartScanUri, request);
         }
 
         /// <summary>
@@ -93,7 +88,7 @@ namespace Valkyrie.WebApiProvider
             {
                 response = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 //Just in case machines can't communicate
             }
@@ -108,19 +103,19 @@ namespace Valkyrie.WebApiProvider
         {
             bool scanEnded = false;
             var attempts = 0;
-            var retries = 18;
+            var maxAttempts = 18;
             // Starts with a default response so a caller gets a non-null result even if every
             // attempt throws.
             var response = new StartAndFinalizeScanResponse();
             const int SCAN_END_SLEEP = 10 * 1000;
-            while (!scanEnded && attempts < retries)
+            while (!scanEnded && attempts < maxAttempts)
             {
                 try
                 {
                     response = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
                     scanEnded = response.ReturnCode == ErrorCodesEnum.Success || response.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     //Just in case machines can't communicate
                 }
@@ -138,8 +133,7 @@ namespace Valkyrie.WebApiProvider
 
         public FullInfoResponse GetFullInfo(InfoRequest request)
         {
-            var fileInfo = CallValkyrie<FullInfoResponse>(FullInfoUri, request);
-            return fileInfo;
+            return CallValkyrie<FullInfoResponse>(FullInfoUri, request);
         }
 
         /// <summary>
@@ -167,8 +161,7 @@ namespace Valkyrie.WebApiProvider
 
         public SubmitToManualResponse SubmitToManualAnalysisWithoutUpload(SubmitToManualRequestSHA1 request)
         {
-            var result = CallValkyrie<SubmitToManualResponse>(SubmitToManualAnalysisWithoutFileUploadUri, request);
-            return result;
+            return CallValkyrie<SubmitToManualResponse>(SubmitToManualAnalysisWithoutFileUploadUri, request);
         }
 
         /// <summary>
@@ -192,20 +185,17 @@ namespace Valkyrie.WebApiProvider
 
         public ValkyrieResponse FatSubmitFiles(FatSubmitFilePathsRequest request)
         {
-            var response = CallValkyrie<ValkyrieResponse>(FatSubmitFilePaths, request);
-            return response;
+            return CallValkyrie<ValkyrieResponse>(FatSubmitFilePaths, request);
         }
 
         public ManualStatusResponse ManualStatus(ManualStatusRequest request)
         {
-            var response = CallValkyrie<ManualStatusResponse>(ManualStatusUri, request);
-            return response;
+            return CallValkyrie<ManualStatusResponse>(ManualStatusUri, request);
         }
 
         public CheckAnalysisResultResponse CheckAnalysisResult(CheckAnalysisResultRequest request)
         {
-            var response = CallValkyrie<CheckAnalysisResultResponse>(CheckAnalysisResultUri, request);
-            return response;
+            return CallValkyrie<CheckAnalysisResultResponse>(CheckAnalysisResultUri, request);
         }
 
 
@@ -252,8 +242,7 @@ namespace Valkyrie.WebApiProvider
                 Trace.WriteLine($"{DateTime.UtcNow:MM/dd/yy H:mm:ss.ffff} : Response for {apiUri} {Environment.NewLine}{result}");
                 // If all attempts failed, result is still null and this call throws instead of
                 // returning a default.
-                var converted = JsonConvert.DeserializeObject<T>(result);
-                return converted;
+                return JsonConvert.DeserializeObject<T>(result);
             }
         }
         /// <summary>
@@ -264,7 +253,7 @@ namespace Valkyrie.WebApiProvider
             retries = 0;
             var payload = request.ToNameValueCollection();
             // Example: "sha1 : ab12, api_key : ***".
-            var reqValues = string.Join(", ", payload.AllKeys.Select(de => de + " : " + (SecretKeys.Contains(de) ? "***" : payload[de])));
+            var reqValues = string.Join(", ", payload.AllKeys.Select(key => key + " : " + (SecretKeys.Contains(key) ? "***" : payload[key])));
             Trace.WriteLine($"{DateTime.UtcNow:MM/dd/yy H:mm:ss.ffff} : Call {apiUri} : Values: {reqValues}");
             string result = null;
             using (var client = new WebClient())
@@ -290,8 +279,7 @@ namespace Valkyrie.WebApiProvider
                     }
                 }
                 Trace.WriteLine($"{DateTime.UtcNow:MM/dd/yy H:mm:ss.ffff} : Response for {apiUri} {Environment.NewLine}{result}");
-                var converted = JsonConvert.DeserializeObject<T>(result);
-                return converted;
+                return JsonConvert.DeserializeObject<T>(result);
             }
         }
 
@@ -304,7 +292,7 @@ namespace Valkyrie.WebApiProvider
             ValkyrieResponse response;
             try
             {
-                response = CallValkyrie<ValkyrieResponse>(FatEmailSubstcription, request);
+                response = CallValkyrie<ValkyrieResponse>(FatEmailSubscription, request);
             }
             catch (Exception e)
             {
@@ -330,8 +318,7 @@ namespace Valkyrie.WebApiProvider
 
         public IBasicInfoResponse GetBasicInfoEmpty()
         {
-            var response = CallValkyrie<BasicInfoResponse>(BasicInfoUri);
-            return response;
+            return CallValkyrie<BasicInfoResponse>(BasicInfoUri);
         }
     }
 }

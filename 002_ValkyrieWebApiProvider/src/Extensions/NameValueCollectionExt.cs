@@ -36,8 +36,7 @@ namespace Valkyrie.WebApiProvider.Extensions
 
         public static string ToJson(this object obj)
         {
-            var json = JsonConvert.SerializeObject(obj);
-            return json;
+            return JsonConvert.SerializeObject(obj);
         }
 
         /// <summary>

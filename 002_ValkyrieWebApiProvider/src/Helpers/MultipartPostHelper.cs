@@ -81,8 +81,8 @@ namespace Valkyrie.WebApiProvider.Helpers
             requestStream.Write(footerBytes, 0, footerBytes.Length);
 
             // Get the response
-            WebResponse pResponse = webrequest.GetResponse();
-            Stream responseStream = pResponse.GetResponseStream();
+            WebResponse response = webrequest.GetResponse();
+            Stream responseStream = response.GetResponseStream();
             using (StreamReader sr = new StreamReader(responseStream))
             {
                 responseMessage = sr.ReadToEnd();
@@ -106,8 +106,7 @@ namespace Valkyrie.WebApiProvider.Helpers
 
             //Add file
             BuildFileUploadHeaderEntry(fileName, boundary, sb);
-            var header = sb.ToString();
-            return header;
+            return sb.ToString();
         }
 
         /// <summary>
