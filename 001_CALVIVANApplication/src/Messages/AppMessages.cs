@@ -66,9 +66,9 @@ namespace CALVIVAN.Application.Messages
 		/// </summary>
 		public static class CMCStatisticsMessages<T> where T : IRequest
 		{
-			public static void Send(Action<T> request = null)
+			public static void Send(Action<T> action = null)
 			{
-				var message = new AppMessage<T>(MessageTypes.CMCStatistics, request);
+				var message = new AppMessage<T>(MessageTypes.CMCStatistics, action);
 				MessageManager.Instance.PublishMessage(message);
 			}
 		}

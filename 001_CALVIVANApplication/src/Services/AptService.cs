@@ -307,9 +307,7 @@ namespace CALVIVAN.Application.Services
 			// These are stamped with DateTime.MinValue, so they sort as older than any dated
 			// verdict.
 			items.AddRange(hashToResult.Values.Select(vr => new FileVerdictContext(vr.Sha1, vr, DateTime.MinValue)));
-			var args = new GetModifiedResultsForOperationEventArgs(resultItems.ToArray(), items.ToArray(), operationCompleted);
-
-			return args;
+			return new GetModifiedResultsForOperationEventArgs(resultItems.ToArray(), items.ToArray(), operationCompleted);
 		}
 
         private void OnValkyrieAnalyzeCompleted(object sender, AnalyzeCompletedEventArgs e)
@@ -329,14 +327,14 @@ namespace CALVIVAN.Application.Services
             {
                 act = () =>
                 {
-                    var distArgs = new ErrorEventArgs();
+                    var args = new ErrorEventArgs();
                     if (e.Cancelled)
                     {
-                        distArgs.Error = new OperationCanceledException("Scan operation was canceled.");
+                        args.Error = new OperationCanceledException("Scan operation was canceled.");
                     }
                     // Set before raising completion so e-mail submission can go ahead.
                     _valkyrieEvent.Set();
-                    FatScanCompleted?.Invoke(this, distArgs);
+                    FatScanCompleted?.Invoke(this, args);
                 };
             }
 

@@ -217,11 +217,11 @@ namespace CALVIVAN.Application.Services
 
                 // Only computer entries can be the local machine, so organizational units are left
                 // out of the local-host check; the full result is still mapped to items below.
-                DeploymentTarget[] domainControllers = result.Where(t => (((DomainTarget)t).EntryType == DomainEntryType.Computer)).ToArray();
+                DeploymentTarget[] computers = result.Where(t => (((DomainTarget)t).EntryType == DomainEntryType.Computer)).ToArray();
 
-                if (domainControllers.Any())
+                if (computers.Any())
                 {
-                    SetLocalHostItem(domainControllers);
+                    SetLocalHostItem(computers);
                 }
 
                 DirectoryItem[] items = new DirectoryItem[result.Length];
@@ -258,8 +258,7 @@ namespace CALVIVAN.Application.Services
             discoverer.Discovered += OnWorkgroupDiscovered;
             // The workgroup name, parent and userState travel together as the discoverer state and
             // are unpacked in OnWorkgroupDiscovered.
-            var args = Tuple.Create(workgroupName, parent, userState);
-            discoverer.BeginDiscover(args);
+            discoverer.BeginDiscover(Tuple.Create(workgroupName, parent, userState));
         }
 
         public async Task<GetDirectoryItemsEventArgs> GetWorkgroups(object userState)
@@ -301,7 +300,7 @@ namespace CALVIVAN.Application.Services
         {
             // The state is always the tuple built in GetWorkgroup, so Item1 is the workgroup name,
             // Item2 the parent and Item3 the userState.
-            var attr = e.State as Tuple<string, DirectoryItem, object>;
+            var state = e.State as Tuple<string, DirectoryItem, object>;
             if (e.Error == null)
             {
                 DeploymentTarget[] result = e.Targets;
@@ -321,22 +320,22 @@ namespace CALVIVAN.Application.Services
                         Status = target.IsOnline ? "Ready" : "Offline",
                         IsOnline = target.IsOnline,
                         IsLocalComputer = target.IsLocalComputer,
-                        LdapPath = attr.Item1
+                        LdapPath = state.Item1
                     });
                 }
 
                 var args = new GetDirectoryItemsEventArgs(
-                    parent: attr.Item2,
-                    items: attr.Item2 != null ? list.ToArray() : new[] { new DirectoryItem()
+                    parent: state.Item2,
+                    items: state.Item2 != null ? list.ToArray() : new[] { new DirectoryItem()
                         {
                             Items = list,
-                            Name = attr.Item1,
+                            Name = state.Item1,
                             IsWorkgroup = true,
                             IsLoadOnDemand = true,
-                            LdapPath = attr.Item1
+                            LdapPath = state.Item1
                         }
                     },
-                    userState: attr.Item3,
+                    userState: state.Item3,
                     error: null
                 );
                 Action action = () => GetWorkgroupCompleted?.Invoke(this, args);
@@ -345,7 +344,7 @@ namespace CALVIVAN.Application.Services
             else
             {
                 // On failure the parent is not passed back, only the userState and the error.
-                var args = new GetDirectoryItemsEventArgs(null, null, attr.Item3, e.Error);
+                var args = new GetDirectoryItemsEventArgs(null, null, state.Item3, e.Error);
                 Action action = () => GetWorkgroupCompleted?.Invoke(this, args);
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(action);
             }
@@ -373,7 +372,7 @@ namespace CALVIVAN.Application.Services
         {
             // The state is the tuple built in GetByIpAddresses: the callback, then the caller's
             // userState.
-            var userState = e.State as Tuple<Action<bool>, object>;
+            var state = e.State as Tuple<Action<bool>, object>;
             if (e.Error == null)
             {
                 DeploymentTarget[] result = e.Targets;
@@ -394,10 +393,10 @@ namespace CALVIVAN.Application.Services
                     };
                 }
 
-                if (userState.Item1 != null)
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => userState.Item1((result.All(a => a.IsLocalComputer)))));
+                if (state.Item1 != null)
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => state.Item1((result.All(a => a.IsLocalComputer)))));
 
-                GetByIpAddressEventArgs args = new GetByIpAddressEventArgs(items, userState.Item2, null);
+                GetByIpAddressEventArgs args = new GetByIpAddressEventArgs(items, state.Item2, null);
                 Action action = () =>
                 {
                     if (GetByIpAddressesCompleted != null)
@@ -409,7 +408,7 @@ namespace CALVIVAN.Application.Services
             }
             else
             {
-                GetByIpAddressEventArgs args = new GetByIpAddressEventArgs(null, userState.Item2, e.Error);
+                GetByIpAddressEventArgs args = new GetByIpAddressEventArgs(null, state.Item2, e.Error);
                 Action action = () =>
                 {
                     if (GetByIpAddressesCompleted != null)
