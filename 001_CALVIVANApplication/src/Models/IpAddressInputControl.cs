@@ -7,8 +7,8 @@ using APTAT.DeploymentCore.Facade.Descent.DataContracts.SearchCriteria.EndpointA
 namespace CALVIVAN.Application.Models
 {
     /// <summary>
-    /// Two-stage check of typed targets: Validate1 checks the syntax, sets the kind flags and
-    /// builds the display text; Validate2 limits the size.
+    /// Two-stage check of typed targets: ValidateSyntax checks the syntax, sets the kind flags and
+    /// builds the display text; ValidateSize limits the size.
     /// </summary>
     public class IpAddressValidator
     {
@@ -20,7 +20,7 @@ namespace CALVIVAN.Application.Models
         private static readonly Regex IpV4Pattern = new Regex(
             @"^((25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$"
         );
-        public bool Validate1(IpAddressWrapper o, out string s)
+        public bool ValidateSyntax(IpAddressWrapper o, out string s)
         {
             s = "Please enter valid IPv4 address subnet or range";
 
@@ -59,7 +59,7 @@ namespace CALVIVAN.Application.Models
             return o.IsDnsName = IsValidDnsName(o.Text);
         }
 
-        public bool Validate2(IpAddressWrapper o, out string s)
+        public bool ValidateSize(IpAddressWrapper o, out string s)
         {
             s = "Network Address range is too large";
             if (o.IsMask)
@@ -103,19 +103,18 @@ namespace CALVIVAN.Application.Models
         {
             if(string.IsNullOrEmpty(addr))
                 return addr;
-            var addrWithoutZeroses = string.Empty;
             var newAddresses = new List<string>();
-            foreach (var v1 in addr.Split('-'))
+            foreach (var address in addr.Split('-'))
             {
                 var newUris = new List<string>();
-                foreach (var v2 in v1.Split('/'))
+                foreach (var uri in address.Split('/'))
                 {
                     var newBytes = new List<string>();
-                    foreach (var v3 in v2.Split('.'))
+                    foreach (var octet in uri.Split('.'))
                     {
                         try
                         {
-                            newBytes.Add(Convert.ToInt32(v3).ToString());
+                            newBytes.Add(Convert.ToInt32(octet).ToString());
                         }
                         catch(Exception)
                         {
@@ -126,8 +125,7 @@ namespace CALVIVAN.Application.Models
                 }
                 newAddresses.Add(string.Join( "/", newUris));
             }
-            addrWithoutZeroses = string.Join("-", newAddresses);
-            return addrWithoutZeroses;
+            return string.Join("-", newAddresses);
         }
 
         public static bool IsValidMask (string addr)
@@ -145,13 +143,13 @@ namespace CALVIVAN.Application.Models
                 return number <= 32;
             if (!IsValidIp(uris[1], out address))            
                 return false;
-            var network = IpAddressWrapper.GetUInt32FromIP(address);
+            var maskValue = IpAddressWrapper.GetUInt32FromIP(address);
             // Ones are rotated in from the top for each trailing zero; the result is all ones only
             // if the mask was contiguous ones followed by zeros. An all-zero mask never leaves
             // this loop.
-            while ((network & 1) == 0)
-                network = network >> 1 | 0x80000000;            
-            return network== uint.MaxValue;
+            while ((maskValue & 1) == 0)
+                maskValue = maskValue >> 1 | 0x80000000;            
+            return maskValue== uint.MaxValue;
         }
 
         public static bool IsValidRange(string addr)
@@ -178,14 +176,14 @@ namespace CALVIVAN.Application.Models
         /// The first pattern requires at least one letter or underscore, so purely numeric dotted
         /// text never passes as a host name.
         /// </summary>
-        private static Regex s_dnsNamePattern1 = new Regex(@"[A-Za-z_]+");
-        private static Regex s_dnsNamePattern2 = new Regex(@"^(?=.{1,255}$)[0-9A-Za-z_](?:(?:[0-9A-Za-z_]|\b-){0,61}[0-9A-Za-z_])?(?:\.[0-9A-Za-z_](?:(?:[0-9A-Za-z_]|\b-){0,61}[0-9A-Za-z_])?)*$");
+        private static Regex s_dnsNameLetterPattern = new Regex(@"[A-Za-z_]+");
+        private static Regex s_dnsNamePattern = new Regex(@"^(?=.{1,255}$)[0-9A-Za-z_](?:(?:[0-9A-Za-z_]|\b-){0,61}[0-9A-Za-z_])?(?:\.[0-9A-Za-z_](?:(?:[0-9A-Za-z_]|\b-){0,61}[0-9A-Za-z_])?)*$");
         public static bool IsValidDnsName(string addr)
         {
             return !string.IsNullOrWhiteSpace(addr)
                 &&  addr.Length < 256
-                &&  s_dnsNamePattern1.IsMatch(addr)
-                &&  s_dnsNamePattern2.IsMatch(addr)
+                &&  s_dnsNameLetterPattern.IsMatch(addr)
+                &&  s_dnsNamePattern.IsMatch(addr)
                 ;
         }
 
@@ -361,7 +359,7 @@ namespace CALVIVAN.Application.Models
         }
 
         /// <summary>
-        /// The kind flags decide the wrapper in the same order Validate1 sets them; a plain address
+        /// The kind flags decide the wrapper in the same order ValidateSyntax sets them; a plain address
         /// uses the formatted text.
         /// </summary>
         public EndpointAddressWrapper GetEndpointAddress()

@@ -91,7 +91,7 @@ namespace CALVIVAN.Application.Models
                 {
                     var address = new IpAddressWrapper { Text = text };
                     string message;
-                    if (!IpAddressWrapper.Validator.Validate1(address, out message) || !IpAddressWrapper.Validator.Validate2(address, out message))
+                    if (!IpAddressWrapper.Validator.ValidateSyntax(address, out message) || !IpAddressWrapper.Validator.ValidateSize(address, out message))
                     {
                         Error = text + ": " + message;
                         return;

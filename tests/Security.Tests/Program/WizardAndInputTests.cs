@@ -105,10 +105,10 @@ namespace Security.Tests.ProgramTests
 		public void TypedTargetIsCheckedForSyntaxThenForSize(string text, bool valid, bool small, Type endpoint, string formatted)
 		{
 			var target = new IpAddressWrapper { Text = text };
-			Assert.Equal(valid, IpAddressWrapper.Validator.Validate1(target, out _));
+			Assert.Equal(valid, IpAddressWrapper.Validator.ValidateSyntax(target, out _));
 			if (!valid)
 				return;
-			Assert.Equal((small, formatted), (IpAddressWrapper.Validator.Validate2(target, out _), target.FormattedText));
+			Assert.Equal((small, formatted), (IpAddressWrapper.Validator.ValidateSize(target, out _), target.FormattedText));
 			Assert.IsType(endpoint, target.GetEndpointAddress());
 		}
 
