@@ -17,7 +17,7 @@ namespace CALVIVAN.Application
     public partial class ScanResultWindow : Window
     {
         private bool buttonClicked = false;
-        private bool OnClose = false;
+        private bool closed = false;
 
         /// <summary>
         /// Gets reference to Main Window View Model.
@@ -29,7 +29,7 @@ namespace CALVIVAN.Application
         {
             this.InitializeComponent();
             this.Loaded += Window_Loaded;
-            this.Closed += (s, e) => OnClose = true;
+            this.Closed += (s, e) => closed = true;
         }
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
@@ -37,9 +37,9 @@ namespace CALVIVAN.Application
             //Close it in 10 seconds
             await Task.Delay(10000);
 
-            // OnClose is set once the window closes, by the X button or otherwise, buttonClicked by
+            // closed is set once the window closes, by the X button or otherwise, buttonClicked by
             // the report button; either means the timer does nothing.
-            if (!OnClose)
+            if (!closed)
             {
                 if (!buttonClicked)
                 {
@@ -58,7 +58,7 @@ namespace CALVIVAN.Application
 
         private void OnCloseClick(object sender, RoutedEventArgs e)
         {
-            OnClose = true;
+            closed = true;
             this.Close();
         }
 

@@ -14,14 +14,14 @@ namespace CALVIVAN.Application.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var scanStage = (ScanStatus)value;
+            var scanStatus = (ScanStatus)value;
             var stage = (string)parameter;
 
             // Each branch compares by Equals against a freshly built ScanStatus, so ScanStatus
             // equality must be by value for these to match.
             if (stage == "OperationCompleted")
             {
-                if (scanStage.Equals(new ScanStatus(ScanStatusEnum.Completed)))
+                if (scanStatus.Equals(new ScanStatus(ScanStatusEnum.Completed)))
                 {
                     return 1.0;
                 }
@@ -30,7 +30,7 @@ namespace CALVIVAN.Application.Converters
             }
             if (stage == "OperationFailed")
             {
-                if (scanStage.Equals(new ScanStatus(ScanStatusEnum.Failed)))
+                if (scanStatus.Equals(new ScanStatus(ScanStatusEnum.Failed)))
                 {
                     return 1.0;
                 }
@@ -39,7 +39,7 @@ namespace CALVIVAN.Application.Converters
             }
             if (stage == "OperationCanceled")
             {
-                if (scanStage.Equals(new ScanStatus(ScanStatusEnum.Canceled)))
+                if (scanStatus.Equals(new ScanStatus(ScanStatusEnum.Canceled)))
                 {
                     return 1.0;
                 }
@@ -48,7 +48,7 @@ namespace CALVIVAN.Application.Converters
             }
             if (stage == "Offline")
             {
-                if (scanStage.Equals(new ScanStatus(ScanStatusEnum.Offline)))
+                if (scanStatus.Equals(new ScanStatus(ScanStatusEnum.Offline)))
                 {
                     return 1.0;
                 }
@@ -57,7 +57,7 @@ namespace CALVIVAN.Application.Converters
             }
             if (stage == "InProgress")
             {
-                if (scanStage.Equals(new ScanStatus(ScanStatusEnum.InProgress)))
+                if (scanStatus.Equals(new ScanStatus(ScanStatusEnum.InProgress)))
                 {
                     return 1.0;
                 }

@@ -65,9 +65,7 @@ namespace CALVIVAN.Application.Models
                 len = len / 1024;
             }
 
-            var s = $"{sizePrefixes[order]}{(((double)len / 1000)):0.000}";
-
-            return s;
+            return $"{sizePrefixes[order]}{(((double)len / 1000)):0.000}";
         }
 
         /// <summary>
@@ -85,9 +83,7 @@ namespace CALVIVAN.Application.Models
                 size = size/1024;
             }
 
-            var s = string.Format("{0:0.##} {1}", size, sizePrefixes[order]);
-
-            return s;
+            return string.Format("{0:0.##} {1}", size, sizePrefixes[order]);
         }
         public CloudVerdict Cloud { get; set; }
     }

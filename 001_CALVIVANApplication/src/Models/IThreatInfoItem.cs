@@ -124,12 +124,9 @@ namespace CALVIVAN.Application.Models
 
         IComputer DeploymentTarget { get; }
 
-        /// <summary>
-        /// Despite its name, this returns the items themselves, not a count.
-        /// </summary>
-        IThreatInfoItem[] FilesToCheckOnValkyrieCount { get; }
+        IThreatInfoItem[] FilesToCheckOnValkyrie { get; }
 
-        void AddFile(IThreatInfoItem IThreatInfoItem);
+        void AddFile(IThreatInfoItem item);
 
         void RemoteScanCompleted();
 

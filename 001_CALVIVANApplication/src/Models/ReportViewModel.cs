@@ -74,20 +74,20 @@ namespace CALVIVAN.Application.Models
                            });
         }
 
-        private void OnBuildReportCompleted(BuildReportResult e)
+        private void OnBuildReportCompleted(BuildReportResult result)
         {
             IsBusy = false;
 
-            if (e.Exception != null)
+            if (result.Exception != null)
             {
                 // Every failure is shown to the user.
-                Error = e.Exception.Message;
+                Error = result.Exception.Message;
                 HasErrors = true;
                 return;
             }
 
-            FileName = e.FileName;
-            DocumentBytes = e.DocumentBytes;
+            FileName = result.FileName;
+            DocumentBytes = result.DocumentBytes;
             
             // Subscribers are told only after FileName and DocumentBytes are set, so they can read
             // both.
@@ -95,7 +95,7 @@ namespace CALVIVAN.Application.Models
                 ReportOpened(this, EventArgs.Empty);
 
             //Send statistics message
-            if (e.IsGenerated)
+            if (result.IsGenerated)
                 AppMessages.CMCStatisticsMessages<IReportGeneratedRequest>.Send(request => request.ReportKind = ReportKind);
         }
 

@@ -78,7 +78,7 @@ namespace CALVIVAN.Application.Models
         {
             get
             {
-                return 0;
+                return (int)CounterOrder.Computer;
             }
         }
         public override bool IsEnabled
@@ -106,7 +106,7 @@ namespace CALVIVAN.Application.Models
         {
             get
             {
-                return 1;
+                return (int)CounterOrder.Clean;
             }
         }
 
@@ -131,7 +131,7 @@ namespace CALVIVAN.Application.Models
         {
             get
             {
-                return 2;
+                return (int)CounterOrder.Malware;
             }
         }
 
@@ -153,7 +153,7 @@ namespace CALVIVAN.Application.Models
         {
             get
             {
-                return 3;
+                return (int)CounterOrder.Unknown;
             }
         }
 
@@ -175,7 +175,7 @@ namespace CALVIVAN.Application.Models
         {
             get
             {
-                return 4;
+                return (int)CounterOrder.NotAnalyzed;
             }
         }
 
@@ -198,7 +198,7 @@ namespace CALVIVAN.Application.Models
         {
             get
             {
-                return 5;
+                return (int)CounterOrder.InProgress;
             }
         }
 

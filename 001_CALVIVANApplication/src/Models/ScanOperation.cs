@@ -276,9 +276,7 @@ namespace CALVIVAN.Application.Models
                     return string.Empty;
                 else
                 {
-                    string header2 = string.Format("Total files scanned: {0}. Unknown: {1}. ", FilesScanned, UnknownsCount);
-
-                    return header2;
+                    return string.Format("Total files scanned: {0}. Unknown: {1}. ", FilesScanned, UnknownsCount);
                 }
             }
         }
@@ -319,9 +317,7 @@ namespace CALVIVAN.Application.Models
                     return string.Empty;
                 else
                 {
-                    string header3 = string.Format("Malicious: {0}. ", MaliciousCount);
-
-                    return header3;
+                    return string.Format("Malicious: {0}. ", MaliciousCount);
                 }
             }
         }

@@ -272,43 +272,43 @@ namespace CALVIVAN.Application.Models
         protected override void InvokeViewLoaded(object arg)
         {
             base.InvokeViewLoaded(arg);
-            var _badFile = _storage.GetValue<IThreatInfoItem>("BadFile", false);
+            var badFile = _storage.GetValue<IThreatInfoItem>("BadFile", false);
             // With no stored item, every property keeps whatever value it held before, so the view
             // shows earlier or default data.
-            if (_badFile == null)
+            if (badFile == null)
                 return;
-            IsMalware = _badFile.IsMalware;
-            IsUnknown = _badFile.IsUnknown;
-            Clean = _badFile.Clean;
-            Failed = _badFile.Failed;
-            Pending = _badFile.Pending;
+            IsMalware = badFile.IsMalware;
+            IsUnknown = badFile.IsUnknown;
+            Clean = badFile.Clean;
+            Failed = badFile.Failed;
+            Pending = badFile.Pending;
             // Verdict is set after Clean, Failed and Pending, so the change notifications its
             // setter raises for those flags are sent when they already hold this file's values.
-            Verdict = _badFile.VerdictString;
+            Verdict = badFile.VerdictString;
             // Only the last path segment is shown. A null name gives null, and in .NET Framework a
             // path holding invalid characters throws here.
-            FileName = Path.GetFileName(_badFile.Name);
-            Size = _badFile.BadFile.FileSizeFormatted;
+            FileName = Path.GetFileName(badFile.Name);
+            Size = badFile.BadFile.FileSizeFormatted;
             // DateTime.ToLocalTime treats an Unspecified kind as UTC and leaves a Local kind
             // unchanged. Stored times are therefore shown in the machine's time zone.
-            Created = _badFile.BadFile.Created.ToLocalTime();
-            Modified = _badFile.BadFile.Modified.ToLocalTime();
-            Accessed = _badFile.BadFile.Accessed.ToLocalTime();
+            Created = badFile.BadFile.Created.ToLocalTime();
+            Modified = badFile.BadFile.Modified.ToLocalTime();
+            Accessed = badFile.BadFile.Accessed.ToLocalTime();
             // The null-conditional keeps a missing hash as null, so it reaches NAIfEmpty and shows
             // as "n/a" instead of throwing.
-            Hash = NAIfEmpty(_badFile.BadFile.Sha1?.ToUpper());
-            Signer = NAIfEmpty(_badFile.BadFile.Signer);
-            Description = NAIfEmpty(_badFile.BadFile.Description);
-            Version = NAIfEmpty(_badFile.BadFile.Version);
-            Copyright = NAIfEmpty(_badFile.BadFile.Copyright);
-            Product = NAIfEmpty(_badFile.BadFile.Product);
+            Hash = NAIfEmpty(badFile.BadFile.Sha1?.ToUpper());
+            Signer = NAIfEmpty(badFile.BadFile.Signer);
+            Description = NAIfEmpty(badFile.BadFile.Description);
+            Version = NAIfEmpty(badFile.BadFile.Version);
+            Copyright = NAIfEmpty(badFile.BadFile.Copyright);
+            Product = NAIfEmpty(badFile.BadFile.Product);
             // This is a display string rather than a bool, so the view shows "yes" or "no"
             // directly.
-            IsWhitelisted = _badFile.IsWhiteListed ? "yes" : "no";
+            IsWhitelisted = badFile.IsWhiteListed ? "yes" : "no";
             // Dividing by 100 turns a percentage into the fraction that the "P" format expects.
             // For example, 87 becomes 0.87 and shows as "87.00 %" in the current culture. With no
             // value the field is empty, not "n/a".
-            MalwareProbability = _badFile.MalwareProbabilityValue != null ? (_badFile.MalwareProbabilityValue.Value / 100f).ToString("P") : "";
+            MalwareProbability = badFile.MalwareProbabilityValue != null ? (badFile.MalwareProbabilityValue.Value / 100f).ToString("P") : "";
         }
 
         /// <summary>

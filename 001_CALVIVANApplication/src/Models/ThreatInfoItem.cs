@@ -267,7 +267,7 @@ namespace CALVIVAN.Application.Models
             BadFile.Cloud != CloudVerdict.Clean && BadFile.Cloud != CloudVerdict.Black_Zone_Malware &&
             (_valkyrieVerdict == null || _valkyrieVerdict == ValkyrieVerdict.InProgress || _valkyrieVerdict == ValkyrieVerdict.Canceled);
 
-        public IThreatInfoItem[] FilesToCheckOnValkyrieCount => Items.Where(i => i.ShouldCheckOnValkyrie).ToArray();
+        public IThreatInfoItem[] FilesToCheckOnValkyrie => Items.Where(i => i.ShouldCheckOnValkyrie).ToArray();
 
         public static UiFinalVerdict GetFinalVerdict(CloudVerdict cloud, ValkyrieVerdict? valkyrieVerdict)
         {

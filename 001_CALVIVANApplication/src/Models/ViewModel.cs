@@ -74,13 +74,13 @@ namespace CALVIVAN.Application.Models
         /// </summary>
         protected bool Set<T>(System.Linq.Expressions.Expression<Func<T>> propertyExpression, T newValue)
         {
-            var operatorExpression = ((MemberExpression)propertyExpression.Body);
+            var memberExpression = ((MemberExpression)propertyExpression.Body);
             var target = Expression.Parameter(typeof(T));
             MemberExpression member = null;
-            if (operatorExpression.Member is PropertyInfo)
-                member = Expression.Property(operatorExpression.Expression, (PropertyInfo)operatorExpression.Member);
-            else if (operatorExpression.Member is FieldInfo)
-                member = Expression.Field(operatorExpression.Expression, (FieldInfo)operatorExpression.Member);
+            if (memberExpression.Member is PropertyInfo)
+                member = Expression.Property(memberExpression.Expression, (PropertyInfo)memberExpression.Member);
+            else if (memberExpression.Member is FieldInfo)
+                member = Expression.Field(memberExpression.Expression, (FieldInfo)memberExpression.Member);
             if (member == null) return false;
             var assign = Expression.Assign(member, target);
             var setterLambda = Expression.Lambda<Action<T>>(assign, target);
