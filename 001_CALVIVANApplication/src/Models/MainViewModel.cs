@@ -124,7 +124,7 @@ namespace CALVIVAN.Application.Models
         #region UI properties
 
 
-        private LoginLicenseWindow _LoginLicenseModel;
+        private LoginLicenseWindow _LoginLicenseWindow;
         private CamCredentialViewModel _CamViewModel;
         private ValkyrieRegistrationModel _ValkyrieViewModel;
         private bool _LicenseLogin;
@@ -801,11 +801,11 @@ namespace CALVIVAN.Application.Models
             Border1Brush = new SolidColorBrush();
             Border2Brush = new SolidColorBrush();
             CamCredentialsModel = CompositionHelper.Instance.Resolve<CamCredentialsWindow>();
-            _LoginLicenseModel = CompositionHelper.Instance.Resolve<LoginLicenseWindow>();
+            _LoginLicenseWindow = CompositionHelper.Instance.Resolve<LoginLicenseWindow>();
             _CamViewModel = new CamCredentialViewModel();
             _ValkyrieViewModel = new ValkyrieRegistrationModel();
             CamCredentialsModel.DataContext = _CamViewModel;
-            _LoginLicenseModel.DataContext = _ValkyrieViewModel;
+            _LoginLicenseWindow.DataContext = _ValkyrieViewModel;
             CamCredentialsModel.OnLicenseButtonClick += CamCredentialLicense;
             _ValkyrieViewModel.OnRequestClose += ValkyrieClose;
             _CamViewModel.OnGuestButtonClick += CamViewModelOnGuest;
@@ -815,8 +815,8 @@ namespace CALVIVAN.Application.Models
 
         private void CamCredentialLicense(object sender, EventArgs e)
         {
-            _LoginLicenseModel.Owner = CamCredentialsModel.Owner;
-            _LoginLicenseModel.ShowDialog();
+            _LoginLicenseWindow.Owner = CamCredentialsModel.Owner;
+            _LoginLicenseWindow.ShowDialog();
         }
 
         private void ValkyrieClose(object sender, EventArgs e)
@@ -882,7 +882,7 @@ namespace CALVIVAN.Application.Models
 
         private void CloseLoginLicenseWindow()
         {
-            _LoginLicenseModel.Visibility = Visibility.Collapsed;
+            _LoginLicenseWindow.Visibility = Visibility.Collapsed;
             CamCredentialsModel.Visibility = Visibility.Collapsed;
         }
 
@@ -1522,8 +1522,8 @@ namespace CALVIVAN.Application.Models
                 return;
 
             // Any argument other than a Guid array becomes an empty array.
-            var files = arg != null && arg is Guid[] ? (Guid[])arg : new Guid[] { };
-            _aptService.StopScan(files);
+            var targets = arg != null && arg is Guid[] ? (Guid[])arg : new Guid[] { };
+            _aptService.StopScan(targets);
         }
 
         private void OnScanCompleted(object sender, ErrorEventArgs e)
@@ -1791,8 +1791,7 @@ namespace CALVIVAN.Application.Models
             {
                 // The newest computer change becomes the next lower bound. An empty batch leaves
                 // the bound as it was.
-                var maxModifiedSetting = computers.Values.Max(c => c.Modified);
-                _lastModifiesComputerDate = maxModifiedSetting;
+                _lastModifiesComputerDate = computers.Values.Max(c => c.Modified);
             }
 
             var scannedItemsCount = 0;
@@ -2038,11 +2037,11 @@ namespace CALVIVAN.Application.Models
                 // Order codes are 1 clean, 2 malware, 3 unknown, 4 failed and 5 pending. One
                 // matching order is enough. Failed only counts for computers whose operation
                 // completed.
-                if ((item.HasClean && order == 1)
-                    || (item.HasMalwares && order == 2)
-                    || (item.HasUnknowns && order == 3)
-                    || (item.HasFailed && item.ScanStage == ScanStage.OperationCompleted && order == 4)
-                    || (item.HasPending && order == 5)
+                if ((item.HasClean && order == (int)CounterOrder.Clean)
+                    || (item.HasMalwares && order == (int)CounterOrder.Malware)
+                    || (item.HasUnknowns && order == (int)CounterOrder.Unknown)
+                    || (item.HasFailed && item.ScanStage == ScanStage.OperationCompleted && order == (int)CounterOrder.NotAnalyzed)
+                    || (item.HasPending && order == (int)CounterOrder.InProgress)
                     )
                 {
                     return true;
@@ -2061,11 +2060,11 @@ namespace CALVIVAN.Application.Models
             foreach (var order in orders)
             {
                 // Same codes as for computers, tested on the file's own verdict.
-                if ((item.Clean && order == 1)
-                    || (item.IsMalware && order == 2)
-                    || (item.IsUnknown && order == 3)
-                    || (item.Failed && order == 4)
-                    || (item.Pending && order == 5)
+                if ((item.Clean && order == (int)CounterOrder.Clean)
+                    || (item.IsMalware && order == (int)CounterOrder.Malware)
+                    || (item.IsUnknown && order == (int)CounterOrder.Unknown)
+                    || (item.Failed && order == (int)CounterOrder.NotAnalyzed)
+                    || (item.Pending && order == (int)CounterOrder.InProgress)
                     )
                 {
                     return true;

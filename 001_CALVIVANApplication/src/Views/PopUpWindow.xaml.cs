@@ -49,8 +49,8 @@ namespace CALVIVAN.Application.Views
 
         private void Text1_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string txt1 = ((TextBox)sender).Text;
-            if (regex.IsMatch(txt1))
+            string text = ((TextBox)sender).Text;
+            if (regex.IsMatch(text))
             {
                 Text2.Focus();
             }
@@ -66,8 +66,8 @@ namespace CALVIVAN.Application.Views
 
         private void Text2_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string txt2 = ((TextBox)sender).Text;
-            if (regex.IsMatch(txt2))
+            string text = ((TextBox)sender).Text;
+            if (regex.IsMatch(text))
             {
                 Text3.Focus();
             }
@@ -79,8 +79,8 @@ namespace CALVIVAN.Application.Views
 
         private void Text3_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string txt1 = ((TextBox)sender).Text;
-            if (regex.IsMatch(txt1))
+            string text = ((TextBox)sender).Text;
+            if (regex.IsMatch(text))
             {
                 Text4.Focus();
             }
@@ -92,8 +92,8 @@ namespace CALVIVAN.Application.Views
 
         private void Text4_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string txt2 = ((TextBox)sender).Text;
-            if (regex.IsMatch(txt2))
+            string text = ((TextBox)sender).Text;
+            if (regex.IsMatch(text))
             {
                 Text5.Focus();
             }
@@ -105,8 +105,8 @@ namespace CALVIVAN.Application.Views
 
         private void Text5_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string txt1 = ((TextBox)sender).Text;
-            if (regex.IsMatch(txt1))
+            string text = ((TextBox)sender).Text;
+            if (regex.IsMatch(text))
             {
                 Text6.Focus();
             }
@@ -118,9 +118,9 @@ namespace CALVIVAN.Application.Views
 
         private void Text6_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string txt2 = ((TextBox)sender).Text;
+            string text = ((TextBox)sender).Text;
             // The last box has no next box to move focus to.
-            if (regex.IsMatch(txt2))
+            if (regex.IsMatch(text))
             {
                 
             }

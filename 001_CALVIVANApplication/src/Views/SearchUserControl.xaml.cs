@@ -161,8 +161,7 @@ namespace CALVIVAN.Application.Views
         private static void OnWatermarkChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             var control = obj as SearchUserControl;
-            var newValue = e.NewValue as string;
-            (control.search.WatermarkContent as TextBlock).Text = newValue;
+            (control.search.WatermarkContent as TextBlock).Text = e.NewValue as string;
         }
 
         private void UpdateTargetPredicate()
