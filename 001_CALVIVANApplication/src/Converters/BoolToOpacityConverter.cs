@@ -7,7 +7,7 @@ namespace CALVIVAN.Application.Converters
     /// <summary>
     /// Maps true to full opacity and false to none; "!" inverts, and null counts as false.
     /// </summary>
-    public class BoolToOpacityConverter2 : ConverterMarkupExtension<BoolToOpacityConverter2>
+    public class BoolToOpacityConverter : ConverterMarkupExtension<BoolToOpacityConverter>
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

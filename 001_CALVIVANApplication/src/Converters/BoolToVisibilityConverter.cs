@@ -9,7 +9,7 @@ namespace CALVIVAN.Application.Converters
     /// Passing "!" as the parameter inverts the mapping; a null value counts as true, so it shows
     /// the element.
     /// </summary>
-    public class BoolToVisibilityConverter2 : ConverterMarkupExtension<BoolToVisibilityConverter2>
+    public class BoolToVisibilityConverter : ConverterMarkupExtension<BoolToVisibilityConverter>
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
